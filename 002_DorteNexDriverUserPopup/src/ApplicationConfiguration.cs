@@ -1,0 +1,15 @@
+using System.Windows.Forms;
+
+namespace DorteNex.Driver.UserPopup
+{
+    internal static class ApplicationConfiguration
+    {
+        public static void Initialize()
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            // SystemAware scales once for the system DPI, not again for each monitor.
+            Application.SetHighDpiMode(HighDpiMode.SystemAware); 
+        }
+    }
+}

@@ -1,0 +1,101 @@
+using Lorvara.Collections;
+using System;
+using System.Text.RegularExpressions;
+using System.Text;
+
+namespace Lorvara.Net
+{
+	public class QEncodingCollection : GenericNameValueCollection<QEncodingString>
+	{
+		public QEncodingCollection()
+			: base(StringComparer.InvariantCultureIgnoreCase)
+		{ }
+	}
+	public class QEncodingString
+	{
+		private String mString;
+		private Boolean mDecoded;
+
+		public QEncodingString(String encodedString)
+		{
+			mString = encodedString;
+		}
+		private void EnsureDecoding()
+		{
+			if (!mDecoded)
+			{
+				// Decoded once on first read; the encoded form is then replaced by the result.
+				mString = Decode(mString);
+				mDecoded = true;
+			}
+		}
+
+		public static implicit operator String(QEncodingString arg)
+		{
+			if (arg == null)
+			{
+				return null;
+			}
+			arg.EnsureDecoding();
+			return arg.mString;
+		}
+		public static implicit operator QEncodingString(String arg)
+		{
+			if (arg == null)
+			{
+				return null;
+			}
+			return new QEncodingString(arg);
+		}
+
+		public static String Decode(String encodedString)
+		{
+			if (String.IsNullOrEmpty(encodedString))
+			{
+				return encodedString;
+			}
+			// Matches encoded words such as =?charset?Q?text?= or the B form; several may appear,
+			// and the text between them is kept unchanged.
+			Match match = Regex.Match(encodedString, @"=\?(?<c>.*?)\?(?<e>[qb])\?(?<v>.*?)\?=", System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.CultureInvariant);
+			if (match.Success)
+			{
+				Int32 idx2 = 0;
+				StringBuilder sb = new StringBuilder();
+				Encoding enc;
+				do
+				{
+					sb.Append(encodedString.Substring(idx2, match.Index - idx2));
+					try
+					{
+						// An unknown charset name throws and falls back to ASCII instead of
+						// failing the whole header.
+						enc = Encoding.GetEncoding(match.Groups["c"].Value) ?? Encoding.ASCII;
+					}
+					catch (Exception)
+					{
+						enc = Encoding.ASCII;
+					}
+					if (Regex.IsMatch(match.Groups["e"].Value, "b", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.CultureInvariant))
+					{
+						// Invalid base64 here throws FormatException out of Decode.
+						sb.Append(enc.GetString(Convert.FromBase64String(match.Groups["v"].Value)));
+					}
+					else
+					{
+						// Q text is decoded with the quoted-printable rules only; underscores are
+						// left as they are.
+						sb.Append(enc.GetString(QuotedPrintables.Decode(match.Groups["v"].Value)));
+                    }
+
+					idx2 = match.Index + match.Length;
+
+					match = match.NextMatch();
+				} while (match.Success);
+				// Appends whatever follows the last encoded word.
+				sb.Append(encodedString.Remove(0, idx2));
+				return sb.ToString();
+			}
+			return encodedString;
+		}
+	}
+}
