@@ -32,7 +32,7 @@ namespace Lorvara
             JTokenType.Undefined,
         };
 
-        private static ConcurrentDictionary<string, Auto> Assemblies;
+        private static ConcurrentDictionary<string, Auto> Assemblies = new ConcurrentDictionary<string, Auto>();
 
         private class Auto
         {
@@ -42,11 +42,16 @@ namespace Lorvara
 
         private static FileSystemWatcher Watcher;
 
-        private static object LoadLock;
+        private static object LoadLock = new object();
 
         private static string Filename;
 
         private static int Change;
+
+        static AutoConfig()
+        {
+            AppDomain.CurrentDomain.AssemblyLoad += CurrentDomain_AssemblyLoad;
+        }
 
         private static void CurrentDomain_AssemblyLoad(object sender, AssemblyLoadEventArgs args)
         {
@@ -249,6 +254,8 @@ namespace Lorvara
 
             foreach (var name in path)
             {
+                previous = instance;
+
                 switch (GetMember(type, name))
                 {
                     case FieldInfo field:
@@ -287,8 +294,6 @@ namespace Lorvara
                 // Value types, arrays and strings are set whole, not descended into.
                 if (!type.IsClass || type.IsArray || type == typeof(string))
                     break;
-
-                previous = instance;
 
                 // Intermediate class members that are null are filled with a new default instance
                 // so deeper paths have a target; this requires a parameterless constructor.

@@ -114,6 +114,28 @@ namespace Lorvara
             return retVal;
         }
 
+        /// <summary>
+        /// The 32-character text that Parse reads back: each 5 bytes become 8 characters, the
+        /// lowest 5 bits first.
+        /// </summary>
+        public override unsafe String ToString()
+        {
+            var copy = this;
+            var val = (Byte*)&copy;
+            var chars = new Char[32];
+
+            for (Int32 i = 0; i < 4; i++)
+            {
+                UInt64 t = 0;
+                for (Int32 j = 0; j < 5; j++)
+                    t |= (UInt64)val[i * 5 + j] << (8 * j);
+                for (Int32 j = 0; j < 8; j++)
+                    chars[i * 8 + j] = ENCODING_CHARS[(Int32)((t >> (5 * j)) & 0x1F)];
+            }
+
+            return new String(chars);
+        }
+
         #region IComparable Member
         /// <summary>
         /// Throws for anything that isn't a Cuid, null included.

@@ -100,12 +100,12 @@ namespace Lorvara
         /// <summary>
         /// Scans from the character after b.Offset to the matching ')', recursing into nested
         /// brackets. If the text ends first, b.Length stays -1, which the caller reports as not
-        /// closed.
+        /// closed; the ')' added around the whole input is never taken as a match.
         /// </summary>
         private static void AnalyseExpression(Brackets b, String expression, ref Int32 i)
         {
             i++;
-            while (i < expression.Length)
+            while (i < expression.Length - 1)
             {
                 switch (expression[i])
                 {
@@ -134,6 +134,15 @@ namespace Lorvara
             var stringBuffer = new List<Object>();
             var offset = b.Offset + 1;
 
+            // Operands standing next to each other are multiplied, so 2(3), (2)(3) and (2)3 all
+            // mean 2*3.
+            void AddOperand(Object operand)
+            {
+                if (stringBuffer.Count > 0 && !(stringBuffer[stringBuffer.Count - 1] is Operator))
+                    stringBuffer.Add(Operator.Multiply);
+                stringBuffer.Add(operand);
+            }
+
             for (var i = 0; i < b.Childs.Count; i++)
             {
                 for (var j = offset; j < b.Childs[i].Offset; j++)
@@ -145,7 +154,7 @@ namespace Lorvara
                         case '/':
                             var str = expression.Substring(offset, j - offset);
                             if (str.Length > 0)
-                                stringBuffer.Add(str);
+                                AddOperand(str);
 
                             switch (expression[j])
                             {
@@ -157,14 +166,10 @@ namespace Lorvara
                             offset = j + 1;
                             break;
                     }
-                // Text standing directly before a '(' is multiplied with it, so 2(3) means 2*3.
                 var strFixed = expression.Substring(offset, b.Childs[i].Offset - offset);
                 if (strFixed.Length > 0)
-                {
-                    stringBuffer.Add(strFixed);
-                    stringBuffer.Add(Operator.Multiply);
-                }
-                stringBuffer.Add(Calculate(b.Childs[i], expression, args));
+                    AddOperand(strFixed);
+                AddOperand(Calculate(b.Childs[i], expression, args));
                 // Continue after the child's closing bracket.
                 offset = b.Childs[i].Offset + b.Childs[i].Length;
             }
@@ -179,7 +184,7 @@ namespace Lorvara
                     case '/':
                         var str = expression.Substring(offset, i - offset);
                         if (str.Length > 0)
-                            stringBuffer.Add(str);
+                            AddOperand(str);
 
                         switch (expression[i])
                         {
@@ -193,7 +198,7 @@ namespace Lorvara
                 }
             var s = expression.Substring(offset, b.Offset + b.Length - 1 - offset);
             if (s.Length > 0)
-                stringBuffer.Add(s);
+                AddOperand(s);
 
             for (var i = stringBuffer.Count - 2; i >= 0; i--)
             {
@@ -218,9 +223,9 @@ namespace Lorvara
             if (stringBuffer.Count > 0)
             {
                 // Execute every other operator
-                foreach (Operator op in Operator.Priority)
+                foreach (Operator[] ops in Operator.Priority)
                     for (var j = 0; j < stringBuffer.Count; j++)
-                        if (stringBuffer[j] is Operator && (Operator)stringBuffer[j] == op)
+                        if (stringBuffer[j] is Operator && Array.IndexOf(ops, stringBuffer[j]) >= 0)
                         {
                             // Operators are compared by reference, so only the static instances
                             // match Priority. An operator without a value on both sides, as in
@@ -295,10 +300,10 @@ namespace Lorvara
             public static readonly Operator Multiply = new MultiplyOperator();
 
             /// <summary>
-            /// All multiplications are applied first, then all divisions, then additions and
-            /// subtractions, each pass left to right.
+            /// Multiplications and divisions are applied first, then additions and subtractions,
+            /// each pass left to right.
             /// </summary>
-            public static readonly Operator[] Priority = new Operator[] { Multiply, Divide, Add, Subtract };
+            public static readonly Operator[][] Priority = new Operator[][] { new Operator[] { Multiply, Divide }, new Operator[] { Add, Subtract } };
 
             protected Operator() { }
             public abstract Decimal Calculate(Decimal left, Decimal right);

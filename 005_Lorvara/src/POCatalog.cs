@@ -10,7 +10,7 @@ namespace Lorvara
     public class POCatalog : NameValueCollection
     {
         #region Constructor
-        private POCatalog()
+        private POCatalog() : base(StringComparer.Ordinal)
         {
         }
         #endregion

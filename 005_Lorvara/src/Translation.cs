@@ -73,7 +73,7 @@ namespace Lorvara
         {
             // The language table is created on first use. Concurrent callers share one table
             // because GetOrAdd keeps a single stored instance.
-            mDict.GetOrAdd(pLang, new ConcurrentDictionary<string, string>()).AddOrUpdate(pKey, pValue, (x, y) => { return y; });
+            mDict.GetOrAdd(pLang, new ConcurrentDictionary<string, string>()).AddOrUpdate(pKey, pValue, (x, y) => { return pValue; });
         }
     }
 }

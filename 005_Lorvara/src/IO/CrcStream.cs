@@ -22,8 +22,9 @@ namespace Lorvara.IO {
                     }
                 }
             }
-            mKeys = keys;
-            // A null keys array passes the check above but fails here.
+            // A null keys array passes the check above but fails here. The copy leaves the
+            // caller's key arrays as they were.
+            mKeys = (byte[][])keys.Clone();
             mKeysLengths = new int[mKeys.Length];
             for (int x = 0; x < mKeys.Length; x++) {
                 var key = mKeys[x];
@@ -63,18 +64,9 @@ namespace Lorvara.IO {
             if (count == 0)
                 return 0;
 
-            // Word XOR also alters up to 3 bytes beyond count; they are saved and restored
-            // afterwards.
-            var rest = count & 0x03;
-
-            if (rest > 0) {
-                // Saves only the bytes that really exist in the buffer after the data.
-                rest = buffer.Length - offset - count;
-                if (rest > mByte.Length)
-                    rest = mByte.Length;
-
-                Array.Copy(buffer, offset + count, mByte, 0, rest);
-            }
+            // Whole words are XORed as words, the last 1 to 3 bytes one by one, so nothing past
+            // count is touched.
+            var words = count & ~0x03;
 
             if (mKeys != null) {
                 unsafe {
@@ -83,8 +75,11 @@ namespace Lorvara.IO {
                             fixed (byte* keysptr = mKeys[x]) {
                                 // Position plus y is assumed to be a multiple of 4; an unaligned
                                 // start gives a different key offset.
-                                for (var y = 0; y < count; y += 4) {
+                                for (var y = 0; y < words; y += 4) {
                                     *(int*)(bufferptr + offset + y) ^= *(int*)(keysptr + (mNumBytes + y) % mKeysLengths[x]);
+                                }
+                                for (var y = words; y < count; y++) {
+                                    bufferptr[offset + y] ^= keysptr[(mNumBytes + words) % mKeysLengths[x] + y - words];
                                 }
                             }
                         }
@@ -93,9 +88,6 @@ namespace Lorvara.IO {
             }
 
             mNumBytes += count;
-
-            if (rest > 0)
-                Array.Copy(mByte, 0, buffer, offset + count, rest);
 
             return count;
         }
@@ -106,7 +98,6 @@ namespace Lorvara.IO {
             return ret;
         }
 
-        private byte[] mByte = new byte[3];
         private byte[] mBytes = new byte[80 * 1024];
         public override void Write(byte[] buffer, int offset, int count) {
             while (count > 0) {
