@@ -298,16 +298,18 @@ namespace Lorvara.Tests
             var busy = new ManualResetEventSlim();
             var release = new ManualResetEventSlim();
             var runs = 0;
-            var first = Task.Run(() => lck.Run(() => { busy.Set(); release.Wait(); Interlocked.Increment(ref runs); }));
+            var first = new Thread(() => lck.Run(() => { busy.Set(); release.Wait(); Interlocked.Increment(ref runs); }));
+            first.Start();
             busy.Wait();
-            var second = Task.Run(() => lck.Run(() => Interlocked.Increment(ref runs)));
-            SpinWait.SpinUntil(() => second.Status == TaskStatus.Running, 1000);
-            Thread.Sleep(100);
+            var second = new Thread(() => lck.Run(() => Interlocked.Increment(ref runs)));
+            second.Start();
+            Assert.True(SpinWait.SpinUntil(() => (second.ThreadState & ThreadState.WaitSleepJoin) != 0, 5000));
             var dropped = true;
             lck.Run(() => dropped = false);
             Assert.True(dropped);
             release.Set();
-            Task.WaitAll(first, second);
+            first.Join();
+            second.Join();
             Assert.Equal(2, runs);
         }
     }
