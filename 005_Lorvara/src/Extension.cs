@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
 using System.Runtime.InteropServices;
 
 namespace Lorvara
@@ -26,24 +25,13 @@ namespace Lorvara
             => func(value);
 
         public static UInt32 NetworkByteOrder(UInt32 value)
-            => unchecked((UInt32)IPAddress.HostToNetworkOrder((Int32)value));
+            => Net.Extension.NetworkByteOrder(value);
 
         public static void WriteBytes(this Stream stream, Byte[] data)
-            => stream.Write(data, 0, data.Length);
+            => Net.Extension.WriteBytes(stream, data);
 
-        /// <summary>
-        /// Reads count bytes, or fewer when the stream ends first.
-        /// </summary>
         public static Byte[] ReadBytes(this Stream stream, Int32 count)
-        {
-            var retVal = new Byte[count];
-            var read = 0;
-            for (int n; read < count && (n = stream.Read(retVal, read, count - read)) > 0;)
-                read += n;
-            if (read < count)
-                Array.Resize(ref retVal, read);
-            return retVal;
-        }
+            => Net.Extension.ReadBytes(stream, count);
 
         /// <summary>
         /// Copies length bytes of unmanaged memory starting at source to the stream.

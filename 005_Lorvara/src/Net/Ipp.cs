@@ -290,8 +290,8 @@ namespace Lorvara.Net
 		{
 			status = (short)IppStatus.IPP_STATUS_ERROR_VERSION_NOT_SUPPORTED;
 
-			// A null Version compares as lower, so an unset version is also rejected.
-			if (Version < new Version(1, 0))
+			// An unset version is also rejected; .NET Framework's operator throws on null.
+			if (Version == null || Version < new Version(1, 0))
 			{
 				return false;
 			}
@@ -502,7 +502,7 @@ namespace Lorvara.Net
 			{
 				// Uptime in whole seconds, at least 1; a Started value in the future or unset
 				// still reports 1.
-				var time = Convert.ToInt32(DateTime.Now.Subtract(printer.Started).TotalSeconds);
+				var time = printer.Started == default(DateTime) ? 1 : Convert.ToInt32(DateTime.Now.Subtract(printer.Started).TotalSeconds);
 				Add("printer-up-time", IppTag.IPP_TAG_PRINTER, IppTag.IPP_TAG_INTEGER, time > 1 ? time : 1);
 			}
 			if (NeedAttribute(requestesAttributes, "document-format-default"))
@@ -524,8 +524,8 @@ namespace Lorvara.Net
 
 		/// <summary>
 		/// Reports requested names that are neither in this message nor the keyword "all". They go
-		/// in at index 2, after the charset and language attributes. Unlike NeedAttribute, this
-		/// comparison is case-sensitive.
+		/// in at index 2, after the charset and language attributes, in the unsupported-attributes
+		/// group. Unlike NeedAttribute, this comparison is case-sensitive.
 		/// </summary>
 		public void EnsureUnsupportedAttributes(string []requestedAttributes)
 		{
@@ -535,7 +535,7 @@ namespace Lorvara.Net
 
 				if (unsupported.Any())
 				{
-					Insert(2, "requested-attributes", IppTag.IPP_TAG_OPERATION, IppTag.IPP_TAG_KEYWORD, unsupported);
+					Insert(2, "requested-attributes", IppTag.IPP_TAG_UNSUPPORTED_GROUP, IppTag.IPP_TAG_KEYWORD, unsupported);
 				}
 			}
 		}

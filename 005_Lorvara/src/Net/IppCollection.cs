@@ -101,8 +101,9 @@ namespace Lorvara.Net
         /// </example>
         public IppGroupHelper WithValues()
         {
-            // Group zero means values are added to Last instead of starting a new group.
-            return new IppGroupHelper(this, IppTag.IPP_TAG_ZERO);
+            // The helper takes Last's group, so its values join that group instead of starting a
+            // new one; group zero is left for separators, which WriteTo skips.
+            return new IppGroupHelper(this, Last?.GroupTag ?? IppTag.IPP_TAG_ZERO);
         }
 
         public IppCollection WithValues(Action<IppGroupHelper> action)
@@ -1208,12 +1209,12 @@ namespace Lorvara.Net
                         return false;
                     }
 
-                    // The language follows an attributes-natural-language attribute if that is the
-                    // last in the collection, else defaults to "en". Values must already be
-                    // IppString or the casts throw.
-                    if (Last != null && String.Equals(Last.Name, "attributes-natural-language", StringComparison.InvariantCulture))
+                    // The language follows the attributes-natural-language attribute, which stands
+                    // second in a message, else defaults to "en". Values must already be IppString
+                    // or the casts throw; the language attribute holds a plain string.
+                    if (Count > 1 && String.Equals(this[1].Name, "attributes-natural-language", StringComparison.InvariantCulture))
                     {
-                        ((IppString)attribute[0]).Language = ((IppString)Last[0]).Text;
+                        ((IppString)attribute[0]).Language = Convert.ToString(this[1][0], System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else
                     {
@@ -1372,6 +1373,7 @@ namespace Lorvara.Net
                         break;
                     case IppTag.IPP_TAG_TEXT:
                     case IppTag.IPP_TAG_NAME:
+                    case IppTag.IPP_TAG_RESERVED_STRING:
                     case IppTag.IPP_TAG_KEYWORD:
                     case IppTag.IPP_TAG_URI:
                     case IppTag.IPP_TAG_URISCHEME:

@@ -41,7 +41,8 @@ namespace Lorvara.Net
 				IppAttribute a = mIpp.FirstOrDefault(x => string.Equals(x.Name, mProperty, StringComparison.InvariantCulture));
 				if (a == null)
 				{
-					mData = default(T);
+					// An array view of a missing attribute is null, not a boxed default(T).
+					mData = isArray ? null : (object)default(T);
 				}
 				else
 				{
