@@ -1004,8 +1004,8 @@ namespace Lorvara.Net
 						hasSentHeaders = true;
 					}
 
-					// send as a multipart boundary start
-					pTarget.WriteASCII("--" + this.Boundary + "\r\n");
+					// send as a multipart boundary start; the CRLF before it belongs to the boundary
+					pTarget.WriteASCII("\r\n--" + this.Boundary + "\r\n");
 
 					// return part
 					this.Parts[index].SaveAsMessageWithoutAttachments(pTarget);
@@ -1017,7 +1017,7 @@ namespace Lorvara.Net
 			{
 				// The closing delimiter is written only when an opening one was, keeping the
 				// output balanced.
-				pTarget.WriteASCII("--" + this.Boundary + "--\r\n\r\n");
+				pTarget.WriteASCII("\r\n--" + this.Boundary + "--\r\n\r\n");
 			}
 		}
 
@@ -1350,7 +1350,7 @@ namespace Lorvara.Net
 		private void AddPart(List<InternetMessagePart> parts, long offset, long length)
 		{
 			// parse the part
-			InternetMessagePart part = new InternetMessagePart(new Lorvara.IO.ReadOnlySectionStream(this.Section, offset, length));
+			InternetMessagePart part = new InternetMessagePart(new Lorvara.IO.ReadOnlySectionStream(this.Section, offset, length), this.mDeepInspection);
 
 			// rfc822 detected; deep inspection enabled
 			if (this.mDeepInspection == true && part.IsRfc822 == true)
@@ -1362,7 +1362,7 @@ namespace Lorvara.Net
 				part.Dispose();
 
 				// recreate section on the *real* content; not the header (which is processed as HTTP-headers)
-				part = new InternetMessagePart(new Lorvara.IO.ReadOnlySectionStream(this.Section, offset + innerOffset, length - innerOffset));
+				part = new InternetMessagePart(new Lorvara.IO.ReadOnlySectionStream(this.Section, offset + innerOffset, length - innerOffset), this.mDeepInspection);
 			}
 
 			// add part

@@ -63,7 +63,7 @@ namespace Lorvara.Net
 			if (length >= 2)
 			{
 				// Get bytes except last 2
-				Section.CopyTo(pTarget, length - 2);
+				Section.CopyTo(pTarget, (long)(length - 2));
 				// Read possible end-of-line bytes
 				byte[] bytes = Section.ReadBytes(2);
 				// The last two bytes are dropped only when they are exactly CR LF; any other pair
@@ -76,7 +76,7 @@ namespace Lorvara.Net
 			}
 			else
 			{
-				Section.CopyTo(pTarget, length);
+				Section.CopyTo(pTarget, (long)length);
 			}
 		}
 

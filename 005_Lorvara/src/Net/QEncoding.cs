@@ -64,7 +64,10 @@ namespace Lorvara.Net
 				Encoding enc;
 				do
 				{
-					sb.Append(encodedString.Substring(idx2, match.Index - idx2));
+					// White space between two encoded words belongs to neither and is dropped.
+					var between = encodedString.Substring(idx2, match.Index - idx2);
+					if (idx2 == 0 || between.Trim().Length > 0)
+						sb.Append(between);
 					try
 					{
 						// An unknown charset name throws and falls back to ASCII instead of
@@ -82,9 +85,8 @@ namespace Lorvara.Net
 					}
 					else
 					{
-						// Q text is decoded with the quoted-printable rules only; underscores are
-						// left as they are.
-						sb.Append(enc.GetString(QuotedPrintables.Decode(match.Groups["v"].Value)));
+						// Q text is quoted-printable in which "_" stands for a space.
+						sb.Append(enc.GetString(QuotedPrintables.Decode(match.Groups["v"].Value.Replace("_", "=20"))));
                     }
 
 					idx2 = match.Index + match.Length;

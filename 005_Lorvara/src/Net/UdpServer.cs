@@ -11,6 +11,7 @@ namespace Lorvara.Net
       public byte[] Data;
       public Action<byte[], int, IPEndPoint> Callback;
       public EndPoint EndPoint;
+      public Socket Socket;
       
       public UdpState(byte[] pData, Action<byte[], int, IPEndPoint> pCallback, EndPoint pEndPoint)
 	    {
@@ -117,7 +118,7 @@ namespace Lorvara.Net
 
 		  // Placeholder; EndReceiveFrom replaces it with the sender's address.
 		  var endPoint = (EndPoint) new IPEndPoint(IPAddress.Any, 0);
-		  mSocket.BeginReceiveFrom(buffer, 0, buffer.Length, SocketFlags.None, ref endPoint, ReceiveFromCallback, new UdpState(buffer, pReceiveCallback, endPoint));
+		  mSocket.BeginReceiveFrom(buffer, 0, buffer.Length, SocketFlags.None, ref endPoint, ReceiveFromCallback, new UdpState(buffer, pReceiveCallback, endPoint) { Socket = mSocket });
 		}
 		
 		private void ReceiveFromCallback(IAsyncResult ar)
@@ -127,8 +128,10 @@ namespace Lorvara.Net
 		  try
 		  {
 		    // The next receive is posted before this one ends, so listening continues even if the
-		    // callback throws. After Stop the post fails and the chain ends.
-		    BeginReceiveFrom(state.Data.Length, state.Callback);
+		    // callback throws. After Stop, or a restart on a new socket, the chain ends.
+		    lock (this)
+		      if (state.Socket == mSocket)
+		        BeginReceiveFrom(state.Data.Length, state.Callback);
 			}
 			catch
 			{
@@ -136,7 +139,7 @@ namespace Lorvara.Net
 
 			try
 			{
-			  var len = mSocket.EndReceiveFrom(ar, ref state.EndPoint);
+			  var len = state.Socket.EndReceiveFrom(ar, ref state.EndPoint);
 			
 			  // Only the first len bytes of the buffer are valid.
 			  state.Callback(state.Data, len, (IPEndPoint)state.EndPoint);

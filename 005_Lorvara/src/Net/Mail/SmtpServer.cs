@@ -20,7 +20,7 @@ namespace Lorvara.Net.Mail {
             base.Start(ServerCertificate == null ? 25 : 465);
         }
 
-        protected override void ProcessAsync(Socket sock, Lorvara.IO.Telnet telnet) {
+        protected override void ProcessAsync(Socket sock, Lorvara.Net.Telnet telnet) {
             telnet.WriteLine("220 LORVARA SMTP READY");
 
             System.IO.Stream oldstrm = null;
