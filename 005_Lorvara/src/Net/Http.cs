@@ -235,11 +235,12 @@ namespace Lorvara.Net
 		}
 
 		/// <summary>
-		/// Internaly sets the request path and query string.
+		/// Internaly sets the request path and query string from the request target as sent.
 		/// </summary>
 		public void InternalSetPath(string path)
 		{
-			// For example, "a/b?x=1" gives Path "/a/b" and query x=1, and an empty path gives "/".
+			// For example, "a/b%20c?x=1" gives Path "/a/b c" and query x=1, and an empty path gives
+			// "/". The query is split off before anything is decoded, and decoded once.
 			if (String.IsNullOrEmpty(path)) path = "/";
 
 			int i = path.IndexOf('?');
@@ -250,7 +251,7 @@ namespace Lorvara.Net
 			}
 			if (!path.StartsWith("/")) path = "/" + path;
 
-			Path = path;
+			Path = Uri.UnescapeDataString(path);
 
 			if (QueryString == null) QueryString = new NameValueCollection();
 		}

@@ -162,7 +162,8 @@ namespace Lorvara.Net
 			{
 				// The charset is looked up once and cached; an unknown or unsupported charset
 				// falls back to ASCII instead of throwing.
-				return (this.mEncoding == null) ? this.RetrieveEncoding(Encoding.ASCII) : this.mEncoding;
+				// Form fields without a charset are UTF-8, as browsers send them; mail text is ASCII.
+				return (this.mEncoding == null) ? this.RetrieveEncoding(this.IsFormData ? Encoding.UTF8 : Encoding.ASCII) : this.mEncoding;
 			}
 		}
 
@@ -807,8 +808,14 @@ namespace Lorvara.Net
 					}
 				default:
 					{
-						// text 7bit or 8bit
-						this.SaveAsText(pTarget);
+						// form data is kept as sent; mail text 7bit or 8bit is dot-stuffed
+						if (this.IsFormData)
+						{
+							this.Section.Position = this.HeaderLength;
+							this.Section.CopyTo(pTarget);
+						}
+						else
+							this.SaveAsText(pTarget);
 						break;
 					}
 			}

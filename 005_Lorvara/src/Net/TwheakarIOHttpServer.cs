@@ -72,7 +72,7 @@ namespace Lorvara.Net {
 
             using (Http http = Create(arpa)) {
                 http.InternalSetMethod(startline[0].ToUpperInvariant());
-                http.InternalSetPath(Uri.UnescapeDataString(startline[1]));
+                http.InternalSetPath(startline[1]);
                 http.InternalSetVersion(startline[2].ToUpperInvariant());
                 http.InternalSetHeaders(headers);
 
@@ -91,13 +91,9 @@ namespace Lorvara.Net {
         protected abstract void ProcessAsync(Socket sock, HttpWithFormData http);
 
         protected virtual Stream CreateTempStream(Socket sock, Http http) {
-            // A zero-length body needs no storage.
-            if (http.RequestContentLength == 0) {
-                return Stream.Null;
-            }
-
-            // An unknown length (negative) or anything over 1 MiB (65536 * 16 = 1048576 bytes)
-            // goes to a temp file that is deleted on close. Anything smaller stays in memory.
+            // The replayed headers are stored even with no body. An unknown length (negative) or
+            // anything over 1 MiB (65536 * 16 = 1048576 bytes) goes to a temp file that is
+            // deleted on close. Anything smaller stays in memory.
             if (http.RequestContentLength < 0 || http.RequestContentLength > 65536 * 16) {
                 // A temp file name can collide with an existing file, so creation is tried up to
                 // three times before giving up.
