@@ -53,19 +53,6 @@ namespace Lorvara.Net
 			}
 		}
 
-		public override X509Certificate2 ServerCertificate
-		{
-			get
-			{
-				return base.ServerCertificate;
-			}
-			set
-			{
-				base.ServerCertificate = value;
-				mPasvServer.ServerCertificate = value;
-			}
-		}
-
 		/// <summary>
 		/// Per thread flag that lets the single port Start overloads run only from inside the
 		/// paired Start methods of this class, so the command listener never starts without the
@@ -80,9 +67,10 @@ namespace Lorvara.Net
 			try
 			{
 				// Plain FTP uses ports 21 and 20; with a certificate set, the implicit TLS ports
-				// 990 and 989 are used instead.
+				// 990 and 989 are used instead. The data server itself accepts in clear text; a
+				// data connection becomes TLS after PROT P, when its command does the handshake.
 				base.Start(ServerCertificate == null ? 21 : 990);
-				mPasvServer.Start(mPasvServer.ServerCertificate == null ? 20 : 989);
+				mPasvServer.Start(ServerCertificate == null ? 20 : 989);
 			}
 			catch(Exception)
 			{
@@ -653,7 +641,7 @@ namespace Lorvara.Net
 				return;
 			}
 			ftp.Write("257 ");
-			ftp.WriteDirectory();
+			ftp.WriteDirectory(newMkDPath);
 			ftp.WriteLine(" OK");
 		}
 
