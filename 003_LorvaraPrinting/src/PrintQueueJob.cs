@@ -83,8 +83,8 @@ namespace Lorvara.Printing
         public unsafe PrintQueueJobProperty[] GetProperties()
         {
             UInt32 count;
-            Win32.PrintNamedProperty* ptr;
-            if (Win32.EnumJobNamedProperties(mQueue.Handle, Id, out count, (IntPtr)(&ptr)) != 0) return null;
+            Win32.Win32.PrintNamedProperty* ptr;
+            if (Win32.Win32.EnumJobNamedProperties(mQueue.Handle, Id, out count, (IntPtr)(&ptr)) != 0) return null;
 
             List<PrintQueueJobProperty> properties = new List<PrintQueueJobProperty>();
             // Properties of a type Convert does not handle are dropped, so the result can be
@@ -93,14 +93,14 @@ namespace Lorvara.Printing
             {
                 // Each entry is copied to a local before its value address is passed on; Convert
                 // reads it at once, before the native array is freed.
-                Win32.PrintNamedProperty printProperty = ptr[i];
-                PrintQueueJobProperty property = Convert(Win32.SzToString(printProperty.propertyName), &printProperty.propertyValue);
+                Win32.Win32.PrintNamedProperty printProperty = ptr[i];
+                PrintQueueJobProperty property = Convert(Win32.Win32.SzToString(printProperty.propertyName), &printProperty.propertyValue);
                 if (property != null) properties.Add(property);
             }
 
             // Freed only after every entry has been converted, because string and buffer values
             // point into this native array.
-            Win32.FreePrintNamedPropertyArray(count, (IntPtr)(&ptr));
+            Win32.Win32.FreePrintNamedPropertyArray(count, (IntPtr)(&ptr));
             return properties.ToArray();
         }
 
@@ -110,8 +110,8 @@ namespace Lorvara.Printing
         /// </summary>
         public unsafe PrintQueueJobProperty GetProperty(string property)
         {
-            Win32.PrintPropertyValue value;
-            if (Win32.GetJobNamedPropertyValue(mQueue.Handle, Id, property, &value) != 0) return null;
+            Win32.Win32.PrintPropertyValue value;
+            if (Win32.Win32.GetJobNamedPropertyValue(mQueue.Handle, Id, property, &value) != 0) return null;
             try
             {
                 return Convert(property, &value);
@@ -120,30 +120,30 @@ namespace Lorvara.Printing
             {
                 // Runs after Convert has copied the string or buffer into managed memory, so the
                 // returned property never points into freed memory.
-                Win32.FreePrintPropertyValue(&value);
+                Win32.Win32.FreePrintPropertyValue(&value);
             }
         }
 
         /// <summary>
         /// Returns null for any property type without a case here.
         /// </summary>
-        private unsafe PrintQueueJobProperty Convert(string name, Win32.PrintPropertyValue* ptr)
+        private unsafe PrintQueueJobProperty Convert(string name, Win32.Win32.PrintPropertyValue* ptr)
         {
             switch (ptr->ePropertyType)
             {
-                case Win32.EPrintPropertyType.kPropertyTypeString:
-                    return new PrintQueueJobProperty(name, Win32.SzToString(ptr->value.propertyString));
+                case Win32.Win32.EPrintPropertyType.kPropertyTypeString:
+                    return new PrintQueueJobProperty(name, Win32.Win32.SzToString(ptr->value.propertyString));
 
-                case Win32.EPrintPropertyType.kPropertyTypeInt32:
+                case Win32.Win32.EPrintPropertyType.kPropertyTypeInt32:
                     return new PrintQueueJobProperty(name, ptr->value.propertyInt32);
 
-                case Win32.EPrintPropertyType.kPropertyTypeInt64:
+                case Win32.Win32.EPrintPropertyType.kPropertyTypeInt64:
                     return new PrintQueueJobProperty(name, ptr->value.propertyInt64);
 
-                case Win32.EPrintPropertyType.kPropertyTypeByte:
+                case Win32.Win32.EPrintPropertyType.kPropertyTypeByte:
                     return new PrintQueueJobProperty(name, ptr->value.propertyByte);
 
-                case Win32.EPrintPropertyType.kPropertyTypeBuffer:
+                case Win32.Win32.EPrintPropertyType.kPropertyTypeBuffer:
                 {
                     // The native size becomes the array length; a buffer with cbBuf of 0 gives an
                     // empty array.

@@ -19,17 +19,17 @@ namespace Lorvara.Printing
 
         public bool Color
         {
-            get { return Win32.PrinterSupportsColor(mQueue.Name, mName); }
+            get { return Win32.Win32.PrinterSupportsColor(mQueue.Name, mName); }
         }
 
         public bool Collate
         {
-            get { return Win32.PrinterSupportsCollate(mQueue.Name, mName); }
+            get { return Win32.Win32.PrinterSupportsCollate(mQueue.Name, mName); }
         }
 
         public bool Duplex
         {
-            get { return Win32.PrinterSupportsDuplex(mQueue.Name, mName); }
+            get { return Win32.Win32.PrinterSupportsDuplex(mQueue.Name, mName); }
         }
 
         /// <summary>
@@ -37,22 +37,27 @@ namespace Lorvara.Printing
         /// </summary>
         public bool Stapling
         {
-            get { return Win32.PrinterStapling(mQueue.Name, mName) != 0; }
+            get { return Win32.Win32.PrinterStapling(mQueue.Name, mName) != 0; }
         }
 
         public int Copies
         {
-            get { return Win32.PrinterMaxCopies(mQueue.Name, mName); }
+            get { return Win32.Win32.PrinterMaxCopies(mQueue.Name, mName); }
         }
 
         public string[] BinNames
         {
-            get { return Win32.PrinterBinNames(mQueue.Name, mName); }
+            get { return Win32.Win32.PrinterBinNames(mQueue.Name, mName); }
         }
 
         public string Name
         {
             get { return mName; }
+        }
+
+        public Paper[] Papers
+        {
+            get { return Win32.Win32.PrinterPapers(mQueue.Name, mName); }
         }
 
         /// <summary>
@@ -65,7 +70,7 @@ namespace Lorvara.Printing
 
             // Lists every port on the machine, not just this queue's, so this runs on each read of
             // Description or MonitorName.
-            EnumPort[] ports = Win32.EnumPorts();
+            EnumPort[] ports = Win32.Win32.EnumPorts();
             if (ports == null) return null;
 
             // Port names match only when their case is exactly the same.
