@@ -8,8 +8,10 @@ namespace DorteNex.Driver.UserPopup
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+#if NETCOREAPP
             // SystemAware scales once for the system DPI, not again for each monitor.
             Application.SetHighDpiMode(HighDpiMode.SystemAware); 
+#endif
         }
     }
 }

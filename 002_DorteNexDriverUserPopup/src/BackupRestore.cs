@@ -46,10 +46,12 @@ namespace DorteNex.Driver.UserPopup {
 			}
 
 			// The printer settings are applied before config.json is rewritten, so a failure
-			// writing the file leaves the settings already changed.
+			// writing the file leaves the settings already changed. A backup without a
+			// configuration leaves config.json as it is.
 			FileFormat ff = JsonConvert.DeserializeObject<FileFormat>(File.ReadAllText(sourceFilename));
 			pq.SetPrinterSettings(ff.PrinterSettings);
-			File.WriteAllText(Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location), "config.json"), JsonConvert.SerializeObject(ff.Configuration, Formatting.Indented));
+			if (ff.Configuration != null)
+				File.WriteAllText(Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location), "config.json"), JsonConvert.SerializeObject(ff.Configuration, Formatting.Indented));
 		}
 	}
 }

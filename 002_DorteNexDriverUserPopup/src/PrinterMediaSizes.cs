@@ -83,7 +83,7 @@ namespace DorteNex.Driver.UserPopup {
             new PJRPAPER() { Name = "Double Japanese Postcard",dmPaperSize = 69,cx = 2000,						cy = 1480,},
             new PJRPAPER() { Name = "A6",					dmPaperSize = 70,	cx = 1050,						cy = 1480,},
             new PJRPAPER() { Name = "Japanese Envelope Kaku #2",dmPaperSize = 71,cx = 2400,						cy = 3320,},
-            new PJRPAPER() { Name = "Japanese Envelope Kaku #3",dmPaperSize = 72,cx = 2160,						cy = 2270,},
+            new PJRPAPER() { Name = "Japanese Envelope Kaku #3",dmPaperSize = 72,cx = 2160,						cy = 2770,},
             new PJRPAPER() { Name = "Japanese Envelope Chou #3",dmPaperSize = 73,cx = 1200,						cy = 2350,},
             new PJRPAPER() { Name = "Japanese Envelope Chou #4",dmPaperSize = 74,cx = 900,						cy = 2050,},
             new PJRPAPER() { Name = "JIS B6",				dmPaperSize = 88,	cx = 1280,						cy = 1820,},

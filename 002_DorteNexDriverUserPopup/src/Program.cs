@@ -31,7 +31,8 @@ namespace DorteNex.Driver.UserPopup
                 {
                     var backupfile = TalvetorArgs.Param["backup"];
                     var backuppath = Path.GetDirectoryName(backupfile);
-                    if (!Directory.Exists(backuppath))
+                    // A bare file name has no folder to make.
+                    if (!string.IsNullOrEmpty(backuppath) && !Directory.Exists(backuppath))
                         Directory.CreateDirectory(backuppath);
                     BackupRestore.Backup(backupfile, TalvetorArgs.Param["config"]);
                 }

@@ -83,15 +83,20 @@ unsigned char *read_file(const char *path, size_t *len)
     FILE *f = fopen(path, "rb");
     if (!f)
         return NULL;
-    fseek(f, 0, SEEK_END);
-    long n = ftell(f);
-    fseek(f, 0, SEEK_SET);
-    unsigned char *buf = malloc(n + 2);
-    size_t r = fread(buf, 1, n, f);
+    /* Read to the end, since files under /proc report no size. */
+    size_t cap = 4096, n = 0, r;
+    unsigned char *buf = malloc(cap + 2);
+    while ((r = fread(buf + n, 1, cap - n, f)) > 0) {
+        n += r;
+        if (n == cap) {
+            cap *= 2;
+            buf = realloc(buf, cap + 2);
+        }
+    }
     fclose(f);
-    buf[r] = buf[r + 1] = 0;
+    buf[n] = buf[n + 1] = 0;
     if (len)
-        *len = r;
+        *len = n;
     return buf;
 }
 

@@ -180,6 +180,8 @@ namespace Lorvara {
 
             int start = 0;
             int escape = -1;
+            // Text before an opening quote stays part of the token, as in -backup:"C:\a b\x.json".
+            string prefix = "";
 
             List<string> parts = new List<string>();
 
@@ -197,11 +199,13 @@ namespace Lorvara {
                     if (idx > -1) {
                         // A closing quote always emits a part, even an empty one, so '' yields "".
                         if (escape == idx) {
-                            parts.Add(arguments.Substring(start, i - start));
+                            parts.Add(prefix + arguments.Substring(start, i - start));
+                            prefix = "";
                             escape = -1;
                         } else if (escape > -1) {
                             continue;
                         } else {
+                            prefix = arguments.Substring(start, i - start);
                             escape = idx;
                         }
                         start = i + 1;
@@ -211,7 +215,7 @@ namespace Lorvara {
             // Text after the last separator is added; with an unclosed quote this is everything
             // after the opening quote.
             if (start < arguments.Length) {
-                parts.Add(arguments.Remove(0, start));
+                parts.Add(prefix + arguments.Remove(0, start));
             }
             return parts.ToArray();
         }
