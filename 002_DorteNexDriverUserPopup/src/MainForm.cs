@@ -38,8 +38,7 @@ namespace DorteNex.Driver.UserPopup
         public MainForm()
         {
             Text = Shared.PRINTERNAME;
-            AutoScroll = true;
-            ClientSize = new Size(560, 720);
+            ClientSize = new Size(560, 640);
             StartPosition = FormStartPosition.CenterScreen;
 
             var buttons = new DrawPanel { Dock = DockStyle.Bottom, Height = 44 };
@@ -51,16 +50,17 @@ namespace DorteNex.Driver.UserPopup
             AcceptButton = save;
             CancelButton = cancel;
 
-            var config = Group("config.json", ConfigFields);
-            var printer = Group("Printer defaults", SettingsFields);
-            Controls.Add(config);
-            Controls.Add(printer);
+            // The fields scroll, the buttons stay below them.
+            var fields = new Panel { Dock = DockStyle.Fill, AutoScroll = true };
+            fields.Controls.Add(Group("config.json", ConfigFields));
+            fields.Controls.Add(Group("Printer defaults", SettingsFields));
+            Controls.Add(fields);
             Controls.Add(buttons);
         }
 
         private MyGroupBox Group(string title, IEnumerable<FieldInfo> fields)
         {
-            var table = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, AutoSize = true, Padding = new Padding(12, 16, 12, 8) };
+            var table = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, AutoSize = true };
             foreach (var field in fields)
             {
                 var control = CreateControl(field);
@@ -69,7 +69,8 @@ namespace DorteNex.Driver.UserPopup
                 table.Controls.Add(new Label { Text = field.Name, AutoSize = true, Anchor = AnchorStyles.Left });
                 table.Controls.Add(control);
             }
-            var group = new MyGroupBox { Title = title, Dock = DockStyle.Top, AutoSize = true };
+            // The padding keeps the table below the title that the group paints.
+            var group = new MyGroupBox { Title = title, Dock = DockStyle.Top, AutoSize = true, Padding = new Padding(12, 26, 12, 8) };
             group.Controls.Add(table);
             return group;
         }
