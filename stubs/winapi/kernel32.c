@@ -33,3 +33,19 @@ EXPORT WCHAR *GetCommandLineW(void)
     free(raw);
     return line;
 }
+
+#include <time.h>
+#include <unistd.h>
+
+/* Milliseconds since an arbitrary start, wrapping like the Windows tick count. */
+EXPORT DWORD GetTickCount(void)
+{
+    struct timespec ts;
+    clock_gettime(CLOCK_MONOTONIC, &ts);
+    return (DWORD)((uint64_t)ts.tv_sec * 1000 + ts.tv_nsec / 1000000);
+}
+
+EXPORT void Sleep(DWORD dwMilliseconds)
+{
+    usleep((useconds_t)dwMilliseconds * 1000);
+}
