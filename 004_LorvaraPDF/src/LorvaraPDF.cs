@@ -194,12 +194,11 @@ namespace Lorvara.PDF {
                 throw new ArgumentOutOfRangeException("Length out of range.");
             }
 
-            // Taking the address of Source[Offset] pins the whole array and starts the copy at
-            // that element. With Offset 4 and Length 3, bytes 4, 5 and 6 are copied. The element
-            // access itself is bounds-checked by the runtime.
-            fixed (byte* p = &Source[Offset])
+            // The whole array is pinned and the copy starts Offset bytes in. With Offset 4 and
+            // Length 3, bytes 4, 5 and 6 are copied; Offset may be Source.Length when Length is 0.
+            fixed (byte* p = Source)
             {
-                return this.AddToBuffer(Buffer, (IntPtr) p, Length);
+                return this.AddToBuffer(Buffer, (IntPtr) (p + Offset), Length);
             }
         }
 
@@ -1960,8 +1959,10 @@ namespace Lorvara.PDF {
             // below then moves nothing.
             var bytes = new byte[this.AnsiStringResultLength()];
             // Marshal.Copy reads bytes.Length bytes starting at the native pointer. The pointer
-            // must therefore address at least the length reported by the call above.
-            Marshal.Copy(unmanaged, bytes, 0, bytes.Length);
+            // must therefore address at least the length reported by the call above; with no
+            // bytes, a null pointer is not read.
+            if (bytes.Length > 0)
+                Marshal.Copy(unmanaged, bytes, 0, bytes.Length);
 
             return bytes;
         }
