@@ -1287,9 +1287,10 @@ namespace Lorvara.Devices
                 throw new Exception("Invalid command");
 
             // The length byte counts the command too. A length byte of 5 gives 4 payload bytes
-            // copied from offset 6, and a length byte of 0 gives -1, which is rejected.
+            // copied from offset 6, and a length byte of 0 gives -1, which is rejected. The
+            // payload must leave room for the two CRC bytes behind it.
             var length = data[4] - 1;
-            if (length < 0 || length > (data.Length - 6))
+            if (length < 0 || length > (data.Length - 8))
                 throw new Exception("Invalid header data");
 
             var result = new byte[length];

@@ -100,14 +100,20 @@ unsigned char *read_file(const char *path, size_t *len)
     return buf;
 }
 
+/* Writes through a temporary file and a rename, so a reader never sees half a file. */
 int write_file(const char *path, const void *data, size_t len)
 {
-    FILE *f = fopen(path, "wb");
+    char tmp[PATH_MAX + 16];
+    snprintf(tmp, sizeof tmp, "%s.%d.tmp", path, (int)getpid());
+    FILE *f = fopen(tmp, "wb");
     if (!f)
         return -1;
     size_t w = len ? fwrite(data, 1, len, f) : 0;
-    fclose(f);
-    return w == len ? 0 : -1;
+    if (fclose(f) != 0 || w != len || rename(tmp, path) != 0) {
+        unlink(tmp);
+        return -1;
+    }
+    return 0;
 }
 
 int mkdirs(const char *path)

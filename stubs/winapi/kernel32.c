@@ -49,3 +49,29 @@ EXPORT void Sleep(DWORD dwMilliseconds)
 {
     usleep((useconds_t)dwMilliseconds * 1000);
 }
+
+int hid_open(const char *path);
+void hid_remember(int fd, const char *path);
+
+/* Opens a device path of the card reader stand-in; other names fail. */
+EXPORT intptr_t CreateFileW(const WCHAR *lpFileName, DWORD dwDesiredAccess, DWORD dwShareMode, void *lpSecurityAttributes,
+                            DWORD dwCreationDisposition, DWORD dwFlagsAndAttributes, void *hTemplateFile)
+{
+    (void)dwDesiredAccess;
+    (void)dwShareMode;
+    (void)lpSecurityAttributes;
+    (void)dwCreationDisposition;
+    (void)dwFlagsAndAttributes;
+    (void)hTemplateFile;
+    char path[512];
+    w2u(lpFileName, path, sizeof path);
+    int fd = hid_open(path);
+    if (fd >= 0)
+        hid_remember(fd, path);
+    return fd;
+}
+
+EXPORT void RtlZeroMemory(void *destination, size_t length)
+{
+    memset(destination, 0, length);
+}
