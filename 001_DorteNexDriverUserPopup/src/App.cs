@@ -15,6 +15,16 @@ namespace DorteNex.Driver.UserPopup
         [Inject]
         private NavigationManager NavMan { get; set; } = null;
 
+        /// <summary>
+        /// The pages' navigation, for the window to switch pages from outside them.
+        /// </summary>
+        public static NavigationManager Navigation { get; private set; }
+
+        protected override void OnInitialized()
+        {
+            Navigation = NavMan;
+        }
+
         protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
         {
             // The sequence numbers 0 to 10 must stay fixed and unique so the renderer can diff

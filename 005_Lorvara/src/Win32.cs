@@ -84,6 +84,129 @@ namespace Lorvara
         [DllImport(KERNEL32)]
         public static extern uint GetTickCount();
 
+        public static readonly IntPtr INVALID_HANDLE_VALUE = new IntPtr(-1);
+        private const uint MOVEFILE_DELAY_UNTIL_REBOOT = 0x4;
+
+        [StructLayout(LayoutKind.Sequential)]
+        public struct SECURITY_ATTRIBUTES
+        {
+            public uint nLength;
+            public nint lpSecurityDescriptor;
+            public bool bInheritHandle;
+        }
+
+        /// <summary>
+        /// The public part of a printer DEVMODE (DEVMODEW), with the printer and display halves of
+        /// its unions.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        public unsafe struct DEVMODE
+        {
+            public fixed char dmDeviceName[32];
+            public ushort dmSpecVersion;
+            public ushort dmDriverVersion;
+            public ushort dmSize;
+            public ushort dmDriverExtra;
+            public uint dmFields;
+            public PAPERFLAGSDISPLAYFLAGS dmPaperFlagsDisplayFlags;
+            public short dmColor;
+            public short dmDuplex;
+            public short dmYResolution;
+            public short dmTTOption;
+            public short dmCollate;
+            public fixed char dmFormName[32];
+            public ushort dmLogPixels;
+            public uint dmBitsPerPel;
+            public uint dmPelsWidth;
+            public uint dmPelsHeight;
+            public uint dmNup;
+            public uint dmDisplayFrequency;
+            public uint dmICMMethod;
+            public uint dmICMIntent;
+            public uint dmMediaType;
+            public uint dmDitherType;
+            public uint dmReserved1;
+            public uint dmReserved2;
+            public uint dmPanningWidth;
+            public uint dmPanningHeight;
+        }
+
+        [StructLayout(LayoutKind.Explicit)]
+        public struct PAPERFLAGSDISPLAYFLAGS
+        {
+            [FieldOffset(0)] public PAPERFLAGS dmPaperFlags;
+            [FieldOffset(0)] public DISPLAYFLAGS dmDisplayFlags;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        public struct PAPERFLAGS
+        {
+            public short dmOrientation;
+            public short dmPaperSize;
+            public short dmPaperLength;
+            public short dmPaperWidth;
+            public short dmScale;
+            public short dmCopies;
+            public short dmDefaultSource;
+            public short dmPrintQuality;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        public struct DISPLAYFLAGS
+        {
+            public int dmPositionX;
+            public int dmPositionY;
+            public uint dmDisplayOrientation;
+            public uint dmDisplayFixedOutput;
+        }
+
+        /// <summary>
+        /// The driver's private part behind the DEVMODE: colour mode (2 colour), staple and punch.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential)]
+        public struct DEVMODEEXTRA
+        {
+            public int Color;
+            public int Staple;
+            public int Punch;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        public struct DEVMODEANDEXTRA
+        {
+            public DEVMODE dm;
+            public DEVMODEEXTRA extra;
+        }
+
+        [DllImport(KERNEL32, EntryPoint = "CreateFileMappingW", CharSet = CharSet.Unicode, SetLastError = true)]
+        public static extern HANDLE CreateFileMapping2(IntPtr hFile, ref SECURITY_ATTRIBUTES lpFileMappingAttributes, uint flProtect, uint dwMaximumSizeHigh, uint dwMaximumSizeLow, string lpName);
+
+        [DllImport(KERNEL32, SetLastError = true)]
+        public static extern IntPtr MapViewOfFile(IntPtr hFileMappingObject, uint dwDesiredAccess, uint dwFileOffsetHigh, uint dwFileOffsetLow, nint dwNumberOfBytesToMap);
+
+        [DllImport(KERNEL32, SetLastError = true)]
+        public static extern bool UnmapViewOfFile(IntPtr lpBaseAddress);
+
+        [DllImport(KERNEL32, SetLastError = true)]
+        public static extern bool CloseHandle(IntPtr hObject);
+
+        [DllImport(KERNEL32)]
+        public static extern uint GetCurrentProcessId();
+
+        [DllImport(KERNEL32)]
+        public static extern uint GetCurrentThreadId();
+
+        [DllImport(KERNEL32, EntryPoint = "OutputDebugStringW", CharSet = CharSet.Unicode)]
+        public static extern void OutputDebugString(string lpOutputString);
+
+        [DllImport(KERNEL32, EntryPoint = "MoveFileExW", CharSet = CharSet.Unicode, SetLastError = true)]
+        private static extern bool MoveFileEx(string lpExistingFileName, string lpNewFileName, uint dwFlags);
+
+        /// <summary>
+        /// Has Windows delete the file at the next restart, for a file still in use now.
+        /// </summary>
+        public static bool DeleteAfterReboot(string filename) => MoveFileEx(filename, null, MOVEFILE_DELAY_UNTIL_REBOOT);
+
         [DllImport(KERNEL32)]
         public static extern void Sleep(uint dwMilliseconds);
     }

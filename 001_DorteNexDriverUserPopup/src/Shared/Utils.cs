@@ -1,0 +1,3 @@
+namespace DorteNex.Driver.UserPopup.Shared.Utils
+{
+}
