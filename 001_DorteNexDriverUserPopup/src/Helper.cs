@@ -549,7 +549,7 @@ namespace DorteNex.Driver.UserPopup
                 {
                     try
                     {
-                        Helper.SaveConfig(UserConfigPath, UserConfig);
+                        SaveUserConfig();
                     }
                     catch (Exception ex)
                     {
@@ -557,6 +557,18 @@ namespace DorteNex.Driver.UserPopup
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Writes the user file with the password encrypted and Base64 encoded; in memory it stays
+        /// as CheckConfig decrypted it.
+        /// </summary>
+        private static void SaveUserConfig()
+        {
+            var stored = JObject.FromObject(UserConfig);
+            if (!string.IsNullOrEmpty(UserConfig.password))
+                stored["password"] = Convert.ToBase64String(Cryptography.Encrypt(Encoding.UTF8.GetBytes(UserConfig.password), UserSecureString, UserSecureSalt, 100));
+            SaveConfig(UserConfigPath, stored);
         }
 
         /// <summary>
@@ -574,12 +586,12 @@ namespace DorteNex.Driver.UserPopup
                 }
                 else
                 {
-                    UserConfig.password = Convert.ToBase64String(Cryptography.Encrypt(Encoding.UTF8.GetBytes(pwd), UserSecureString, UserSecureSalt, 100));
+                    UserConfig.password = pwd;
                     UserConfig.passwordticks = ticks;
                 }
                 try
                 {
-                    Helper.SaveConfig(UserConfigPath, UserConfig);
+                    SaveUserConfig();
                 }
                 catch (Exception ex)
                 {

@@ -131,10 +131,7 @@ public static class PmdApi
         {
             // Ticket updates for one job are chained onto UpdateSettingsTask so they run in call
             // order. The lock stops two callers from chaining onto the same predecessor.
-            return doc.UpdateSettingsTask = doc.UpdateSettingsTask.ContinueWith(async x =>
-            {
-                await SetJobTicketInternal(doc);
-            });
+            return doc.UpdateSettingsTask = doc.UpdateSettingsTask.ContinueWith(x => SetJobTicketInternal(doc)).Unwrap();
         }
     }
 

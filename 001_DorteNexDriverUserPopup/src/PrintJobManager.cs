@@ -79,7 +79,9 @@ internal static class PrintJobManager
         {
             // info is replaced by the instance stored in the dictionary, so the list removal and
             // the cleanup act on the stored object.
-            PrintJobPairs.TryRemove(info.UniqueId, out info);
+            // A job removed before keeps the instance given.
+            if (PrintJobPairs.TryRemove(info.UniqueId, out var stored))
+                info = stored;
             PrintJobList.Remove(info);
 
             // A running upload of this job stops at its next cancellation poll.
@@ -171,11 +173,13 @@ internal static class PrintJobManager
                 existing.Product = info.Product;
                 existing.Icon = info.Icon;
                 existing.Page = info.Page;
-                existing.Ticket = info.Ticket;
-                existing.Finished = info.Finished;
+                // An update or abort message carries no pages, ticket or settings and is not
+                // finished, so those stay as the job has them.
+                existing.Ticket = info.Ticket ?? existing.Ticket;
+                existing.Finished = info.Finished ?? existing.Finished;
                 existing.Error = info.Error;
-                existing.PageFiles = info.PageFiles;
-                existing.Settings = info.Settings;
+                existing.PageFiles = info.PageFiles ?? existing.PageFiles;
+                existing.Settings = info.Settings ?? existing.Settings;
             }
             else
             {
@@ -358,6 +362,7 @@ internal static class PrintJobManager
                         {
                             // Reset state and let login page be shown to user.
                             LoginState.Reset();
+                            MainForm.Instance.SignalPageRefresh(false);
                             return;
                         }
                     }

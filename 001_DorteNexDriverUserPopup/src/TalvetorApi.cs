@@ -25,7 +25,7 @@ static class TalvetorApi
 		{
 			wc.Headers["APIKEY"] = ApiKey;
 
-			var responseJson = wc.DownloadString($"{GetApiPath()}/v1/personidentifications?type=rfid&value={card}");
+			var responseJson = wc.DownloadString($"{GetApiPath()}/v1/personidentifications?type=rfid&value={Uri.EscapeDataString(card)}");
 			var ret = JsonConvert.DeserializeObject<TalvetorApiV1AuthUser>(responseJson);
 			if (!string.IsNullOrEmpty(ret.tokenReference))
 			    return ret.tokenReference;
@@ -52,7 +52,7 @@ static class TalvetorApi
 		{
 			wc.Headers["APIKEY"] = ApiKey;
 
-			var responseJson = wc.DownloadString($"{GetApiPath()}/v1/personidentifications/session?id={sess.id}&secret={sess.secret}");
+			var responseJson = wc.DownloadString($"{GetApiPath()}/v1/personidentifications/session?id={Uri.EscapeDataString(sess.id)}&secret={Uri.EscapeDataString(sess.secret)}");
 			var ret = JsonConvert.DeserializeObject<TalvetorApiV1AuthUser>(responseJson);
 			if (!string.IsNullOrEmpty(ret.tokenReference))
 				return ret.tokenReference;

@@ -75,3 +75,15 @@ EXPORT void RtlZeroMemory(void *destination, size_t length)
 {
     memset(destination, 0, length);
 }
+
+#include <sys/syscall.h>
+
+EXPORT DWORD GetCurrentProcessId(void)
+{
+    return (DWORD)getpid();
+}
+
+EXPORT DWORD GetCurrentThreadId(void)
+{
+    return (DWORD)syscall(SYS_gettid);
+}

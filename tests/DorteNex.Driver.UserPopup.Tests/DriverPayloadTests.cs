@@ -96,6 +96,12 @@ namespace DorteNex.Driver.UserPopup.Tests
             Assert.Equal(300, job.Ticket.DPI);
             Assert.Equal("staple-top-left", job.Ticket.Staple);
             Assert.Null(job.Ticket.Punch);
+
+            // An abort message keeps what the job data brought.
+            PrintJobManager.AbortPrintJob(Payload(("UniqueId", Text(id))).ReadCustomFormatInfo().ReadJobInfo());
+            Assert.Equal(2, job.PageFiles.Length);
+            Assert.NotNull(job.Finished);
+            Assert.Equal(2, job.Ticket.Copies);
         }
 
         private static int sizeof_DEVMODE() => Marshal.SizeOf<Win32.DEVMODE>();

@@ -67,6 +67,13 @@ public partial class SettingsItem : ComponentBase
 				Ticket.Staple = null;
 			}
 			break;
+			default:
+			{
+				// "None" clears both.
+				Ticket.Staple = null;
+				Ticket.Punch = null;
+			}
+			break;
 		}
 
 		// mUpdating shows the wait spinner and makes OnChange ignore edits until the reply
