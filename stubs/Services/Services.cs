@@ -268,6 +268,8 @@ namespace Lorvara.Stubs
                     if (words.Length == 3 && words[0] == "authorize")
                         Console.WriteLine(services.AuthorizeSession(words[1], words[2]) ? "authorized" : "no such session");
                 }
+                // Without standard input it serves until it is stopped.
+                Thread.Sleep(Timeout.Infinite);
             }
         }
     }
