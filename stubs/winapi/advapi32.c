@@ -84,23 +84,11 @@ static void set_state(const char *name, DWORD state)
     write_file(file, text, strlen(text));
 }
 
-/* Rewrites the config with one key changed. */
 static void set_conf(const char *name, const char *key, const char *value)
 {
     char file[PATH_MAX];
     service_file(name, "config", file, sizeof file);
-    size_t len = 0;
-    unsigned char *old = read_file(file, &len);
-    size_t klen = strlen(key);
-    char *out = malloc(len + strlen(value) + klen + 4);
-    size_t o = 0;
-    for (char *line = old ? strtok((char *)old, "\n") : NULL; line; line = strtok(NULL, "\n"))
-        if (strncmp(line, key, klen) || line[klen] != '=')
-            o += sprintf(out + o, "%s\n", line);
-    o += sprintf(out + o, "%s=%s\n", key, value);
-    write_file(file, out, o);
-    free(out);
-    free(old);
+    conf_set(file, key, value);
 }
 
 /* A list of strings ending with an empty one, as "a;b". */

@@ -170,3 +170,19 @@ long conf_long(const char *file, const char *key, long def)
     conf_get(file, key, "", v, sizeof v);
     return *v ? strtol(v, NULL, 0) : def;
 }
+
+void conf_set(const char *file, const char *key, const char *value)
+{
+    size_t len = 0;
+    unsigned char *old = read_file(file, &len);
+    size_t klen = strlen(key);
+    char *out = malloc(len + strlen(value) + klen + 4);
+    size_t o = 0;
+    for (char *line = old ? strtok((char *)old, "\n") : NULL; line; line = strtok(NULL, "\n"))
+        if (strncmp(line, key, klen) || line[klen] != '=')
+            o += sprintf(out + o, "%s\n", line);
+    o += sprintf(out + o, "%s=%s\n", key, value);
+    write_file(file, out, o);
+    free(out);
+    free(old);
+}

@@ -44,5 +44,7 @@ int remove_tree(const char *path);
 /* The value of key in a "key=value" file, or def. */
 void conf_get(const char *file, const char *key, const char *def, char *out, size_t size);
 long conf_long(const char *file, const char *key, long def);
+/* Rewrites the "key=value" file with key set to value. */
+void conf_set(const char *file, const char *key, const char *value);
 
 #endif

@@ -50,18 +50,7 @@ static void reader_set(const char *id, const char *key, const char *value)
 {
     char file[PATH_MAX];
     reader_file(id, "conf", file, sizeof file);
-    size_t len = 0;
-    unsigned char *old = read_file(file, &len);
-    size_t klen = strlen(key);
-    char *out = malloc(len + strlen(value) + klen + 4);
-    size_t o = 0;
-    for (char *line = old ? strtok((char *)old, "\n") : NULL; line; line = strtok(NULL, "\n"))
-        if (strncmp(line, key, klen) || line[klen] != '=')
-            o += sprintf(out + o, "%s\n", line);
-    o += sprintf(out + o, "%s=%s\n", key, value);
-    write_file(file, out, o);
-    free(out);
-    free(old);
+    conf_set(file, key, value);
 }
 
 static void reader_log(const char *id, const char *line)
