@@ -70,18 +70,14 @@ static DWORD state_of(const char *name)
 {
     char file[PATH_MAX];
     service_file(name, "state", file, sizeof file);
-    unsigned char *s = read_file(file, NULL);
-    DWORD v = s ? (DWORD)strtoul((char *)s, NULL, 10) : SERVICE_STOPPED;
-    free(s);
-    return v;
+    return file_number(file, SERVICE_STOPPED);
 }
 
 static void set_state(const char *name, DWORD state)
 {
-    char file[PATH_MAX], text[16];
+    char file[PATH_MAX];
     service_file(name, "state", file, sizeof file);
-    snprintf(text, sizeof text, "%u", state);
-    write_file(file, text, strlen(text));
+    file_set_number(file, state);
 }
 
 static void set_conf(const char *name, const char *key, const char *value)

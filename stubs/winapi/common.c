@@ -186,3 +186,18 @@ void conf_set(const char *file, const char *key, const char *value)
     free(out);
     free(old);
 }
+
+DWORD file_number(const char *path, DWORD def)
+{
+    unsigned char *s = read_file(path, NULL);
+    DWORD v = s ? (DWORD)strtoul((char *)s, NULL, 10) : def;
+    free(s);
+    return v;
+}
+
+int file_set_number(const char *path, DWORD value)
+{
+    char text[16];
+    snprintf(text, sizeof text, "%u", value);
+    return write_file(path, text, strlen(text));
+}

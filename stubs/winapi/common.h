@@ -44,6 +44,9 @@ int remove_tree(const char *path);
 /* The value of key in a "key=value" file, or def. */
 void conf_get(const char *file, const char *key, const char *def, char *out, size_t size);
 long conf_long(const char *file, const char *key, long def);
+/* A decimal number kept alone in a file, or def when the file is missing. */
+DWORD file_number(const char *path, DWORD def);
+int file_set_number(const char *path, DWORD value);
 /* Rewrites the "key=value" file with key set to value. */
 void conf_set(const char *file, const char *key, const char *value);
 

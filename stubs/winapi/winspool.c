@@ -234,6 +234,20 @@ EXPORT BOOL DeletePrinter(HANDLE h)
 
 static DWORD job_count(const PRINTER *p);
 
+static void write_status(const PRINTER *p, DWORD status)
+{
+    char file[PATH_MAX];
+    sub(p, "status", file, sizeof file);
+    file_set_number(file, status);
+}
+
+static DWORD read_status(const PRINTER *p)
+{
+    char file[PATH_MAX];
+    sub(p, "status", file, sizeof file);
+    return file_number(file, 0);
+}
+
 EXPORT BOOL GetPrinterW(HANDLE h, DWORD Level, unsigned char *pPrinter, DWORD cbBuf, DWORD *pcbNeeded)
 {
     PRINTER *p = h;
@@ -270,11 +284,7 @@ EXPORT BOOL GetPrinterW(HANDLE h, DWORD Level, unsigned char *pPrinter, DWORD cb
         fix[nfix++] = at + offsetof(PRINTER_INFO_2W, pDevMode);
         info.Attributes = (DWORD)conf_long_of(p, "attributes", PRINTER_ATTRIBUTE_LOCAL);
         info.Priority = info.DefaultPriority = 1;
-        char file[PATH_MAX];
-        sub(p, "status", file, sizeof file);
-        unsigned char *st = read_file(file, NULL);
-        info.Status = st ? (DWORD)strtoul((char *)st, NULL, 10) : 0;
-        free(st);
+        info.Status = read_status(p);
         info.cJobs = job_count(p);
         memcpy(b.buf + at, &info, sizeof info);
         return copy_out(&b, fix, nfix, pPrinter, cbBuf, pcbNeeded);
@@ -290,24 +300,6 @@ EXPORT BOOL GetPrinterW(HANDLE h, DWORD Level, unsigned char *pPrinter, DWORD cb
         return copy_out(&b, fix, 1, pPrinter, cbBuf, pcbNeeded);
     }
     return FALSE;
-}
-
-static void write_status(const PRINTER *p, DWORD status)
-{
-    char file[PATH_MAX], text[32];
-    sub(p, "status", file, sizeof file);
-    snprintf(text, sizeof text, "%u", status);
-    write_file(file, text, strlen(text));
-}
-
-static DWORD read_status(const PRINTER *p)
-{
-    char file[PATH_MAX];
-    sub(p, "status", file, sizeof file);
-    unsigned char *st = read_file(file, NULL);
-    DWORD s = st ? (DWORD)strtoul((char *)st, NULL, 10) : 0;
-    free(st);
-    return s;
 }
 
 EXPORT BOOL SetPrinterW(HANDLE h, DWORD Level, unsigned char *pPrinter, DWORD Command)
@@ -810,12 +802,8 @@ EXPORT DWORD StartDocPrinterW(HANDLE h, DWORD Level, DOC_INFO_1W *pDocInfo)
     const char *root = state_dir();
     char counter[PATH_MAX];
     snprintf(counter, sizeof counter, "%s/nextjob", root);
-    unsigned char *last = read_file(counter, NULL);
-    DWORD id = (last ? (DWORD)strtoul((char *)last, NULL, 10) : 0) + 1;
-    free(last);
-    char text[32];
-    snprintf(text, sizeof text, "%u", id);
-    write_file(counter, text, strlen(text));
+    DWORD id = file_number(counter, 0) + 1;
+    file_set_number(counter, id);
     p->job = id;
     p->pages = 0;
     char dir[PATH_MAX], v[1024];
