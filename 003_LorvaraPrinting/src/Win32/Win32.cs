@@ -389,17 +389,18 @@ namespace Lorvara.Printing.Win32
 		}
 
 		/// <summary>
-		/// Calls fill with no buffer to learn the size, then with a buffer of that size.
+		/// Calls fill with no buffer to learn the size, then with a buffer of that size; fill gives
+		/// the call's result and the size it asks for.
 		/// </summary>
-		private static bool TwoCalls(Func<IntPtr, uint, uint> fill, out byte[] pData)
+		private static bool TwoCalls(Func<IntPtr, uint, (bool Ok, uint Needed)> fill, out byte[] pData)
 		{
 			pData = null;
-			var needed = fill(IntPtr.Zero, 0);
+			var needed = fill(IntPtr.Zero, 0).Needed;
 			if (needed == 0)
 				return false;
 			var data = AllocPinned(needed);
 			fixed (byte* x = data)
-				if (fill((IntPtr)x, needed) != 0)
+				if (!fill((IntPtr)x, needed).Ok)
 					return false;
 			pData = data;
 			return true;
@@ -407,11 +408,7 @@ namespace Lorvara.Printing.Win32
 
 		public static bool GetPrinter(HPRINTER hPrinter, uint pLevel, out byte[] pData)
 		{
-			return TwoCalls((buf, size) =>
-			{
-				var ok = GetPrinterNative(hPrinter, pLevel, (byte*)buf, size, out uint needed);
-				return ok ? 0 : (buf == IntPtr.Zero ? needed : 1);
-			}, out pData);
+			return TwoCalls((buf, size) => (GetPrinterNative(hPrinter, pLevel, (byte*)buf, size, out uint needed), needed), out pData);
 		}
 
 		public static bool SetPrinter(HPRINTER hPrinter, uint pLevel, byte[] pData)
@@ -444,11 +441,7 @@ namespace Lorvara.Printing.Win32
 		public static EnumJob[] EnumJobs(HPRINTER hPrinter)
 		{
 			uint count = 0;
-			if (!TwoCalls((buf, size) =>
-			{
-				var ok = EnumJobsNative(hPrinter, 0, uint.MaxValue, 1, (byte*)buf, size, out uint needed, out count);
-				return ok ? (buf == IntPtr.Zero ? needed : 0) : (buf == IntPtr.Zero ? needed : 1);
-			}, out byte[] data))
+			if (!TwoCalls((buf, size) => (EnumJobsNative(hPrinter, 0, uint.MaxValue, 1, (byte*)buf, size, out uint needed, out count), needed), out byte[] data))
 				return new EnumJob[0];
 			var jobs = new EnumJob[count];
 			fixed (byte* x = data)
@@ -533,11 +526,7 @@ namespace Lorvara.Printing.Win32
 		public static string[] EnumPrinterNames(uint pFlags)
 		{
 			uint count = 0;
-			if (!TwoCalls((buf, size) =>
-			{
-				var ok = EnumPrintersNative(pFlags, null, 4, (byte*)buf, size, out uint needed, out count);
-				return ok ? (buf == IntPtr.Zero ? needed : 0) : (buf == IntPtr.Zero ? needed : 1);
-			}, out byte[] data))
+			if (!TwoCalls((buf, size) => (EnumPrintersNative(pFlags, null, 4, (byte*)buf, size, out uint needed, out count), needed), out byte[] data))
 				return new string[0];
 			var names = new string[count];
 			fixed (byte* x = data)
@@ -548,21 +537,13 @@ namespace Lorvara.Printing.Win32
 
 		public static bool GetPrinterDriver(HPRINTER hPrinter, string pEnvironment, uint pLevel, out byte[] pData)
 		{
-			return TwoCalls((buf, size) =>
-			{
-				var ok = GetPrinterDriverNative(hPrinter, pEnvironment, pLevel, (byte*)buf, size, out uint needed);
-				return ok ? 0 : (buf == IntPtr.Zero ? needed : 1);
-			}, out pData);
+			return TwoCalls((buf, size) => (GetPrinterDriverNative(hPrinter, pEnvironment, pLevel, (byte*)buf, size, out uint needed), needed), out pData);
 		}
 
 		public static EnumPort[] EnumPorts()
 		{
 			uint count = 0;
-			if (!TwoCalls((buf, size) =>
-			{
-				var ok = EnumPortsNative(null, 2, (byte*)buf, size, out uint needed, out count);
-				return ok ? (buf == IntPtr.Zero ? needed : 0) : (buf == IntPtr.Zero ? needed : 1);
-			}, out byte[] data))
+			if (!TwoCalls((buf, size) => (EnumPortsNative(null, 2, (byte*)buf, size, out uint needed, out count), needed), out byte[] data))
 				return null;
 			var ports = new EnumPort[count];
 			fixed (byte* x = data)
