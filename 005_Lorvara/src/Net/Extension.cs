@@ -31,7 +31,10 @@ namespace Lorvara.Net
             return retVal;
         }
 
-        private static Byte[] ReadExactly(Stream stream, Int32 count)
+        /// <summary>
+        /// Reads count bytes; throws EndOfStreamException when the stream ends first.
+        /// </summary>
+        internal static Byte[] ReadExactly(Stream stream, Int32 count)
         {
             var retVal = ReadBytes(stream, count);
             if (retVal.Length != count)

@@ -30,13 +30,7 @@ namespace Lorvara.Net
         public int ReceiveTimeout { get { return mStream.ReadTimeout; } set { mStream.ReadTimeout = value; } }
         public int SendTimeout { get { return mStream.WriteTimeout; } set { mStream.WriteTimeout = value; } }
 
-        private byte[] ReadExactly(int count)
-        {
-            var bytes = mStream.ReadBytes(count);
-            if (bytes.Length != count)
-                throw new EndOfStreamException();
-            return bytes;
-        }
+        private byte[] ReadExactly(int count) => Extension.ReadExactly(mStream, count);
 
         private WebSocketFrameHeader ReadHeader()
         {
