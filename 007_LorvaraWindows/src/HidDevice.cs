@@ -27,8 +27,6 @@ namespace Lorvara.Windows
         /// </summary>
         public string ProductId => Regex.Match(Path, "pid_([0-9a-f]{4})", RegexOptions.IgnoreCase).Groups[1].Value.ToUpperInvariant();
 
-        public string VendorId => Regex.Match(Path, "vid_([0-9a-f]{4})", RegexOptions.IgnoreCase).Groups[1].Value.ToUpperInvariant();
-
         /// <summary>
         /// Whether a present device still has this path.
         /// </summary>

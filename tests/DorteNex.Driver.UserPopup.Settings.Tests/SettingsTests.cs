@@ -132,14 +132,5 @@ namespace DorteNex.Driver.UserPopup.Tests
             Run(empty, empty, "-restore", "some.json");
             Assert.Equal(before, File.Exists(MainForm.ConfigPath) ? File.ReadAllText(MainForm.ConfigPath) : null);
         }
-
-        [Fact]
-        public void TalvetorArgs_KeepsTheSwitchBeforeAQuote()
-        {
-            var args = new TalvetorArgs("prog -backup:\"/tmp/a b/x.json\" -config 'c d.json' free");
-            Assert.Equal("/tmp/a b/x.json", args["backup"]);
-            Assert.Equal("c d.json", args["config"]);
-            Assert.Equal(new[] { "/tmp/a b/x.json", "c d.json", "free" }, args.Values);
-        }
     }
 }

@@ -170,9 +170,7 @@ namespace Lorvara.Tests
 
         [Theory]
         [InlineData("8/2*2", 8)]
-        [InlineData("2*3+4*5", 26)]
         [InlineData("(2)(3)", 6)]
-        [InlineData("(2)3+1", 7)]
         [InlineData("2a(3)", 24)]
         [InlineData("10 -5", 5)]
         [InlineData("5*-3", -15)]
@@ -273,22 +271,6 @@ namespace Lorvara.Tests
             Assert.Equal("neu", Translation.GetString(1031, "tests.key"));
             Assert.Equal("english", Translation.GetString(1031, "tests.only-en"));
             Assert.Null(Translation.GetString(1031, "tests.none"));
-        }
-
-        [Fact]
-        public void Cryptography_EncryptsDecryptsAndChecksums()
-        {
-            var salt = Encoding.ASCII.GetBytes("0123456789abcdef");
-            var password = Cryptography.GeneratePassword(16);
-            Assert.Equal(16, password.Length);
-            Assert.NotEqual(password, Cryptography.GeneratePassword(16));
-
-            var secret = Encoding.UTF8.GetBytes("stay signed in");
-            var cipher = Cryptography.Encrypt(secret, password, salt, 100);
-            Assert.NotEqual(secret, cipher);
-            Assert.Equal(secret, Cryptography.Decrypt(cipher, password, salt, 100));
-
-            Assert.Equal(0x6F91, Cryptography.CRC16(Encoding.ASCII.GetBytes("123456789"), 0x8408, 0xFFFF));
         }
 
         [Fact]

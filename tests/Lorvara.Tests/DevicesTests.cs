@@ -30,14 +30,14 @@ namespace Lorvara.Tests
             Assert.NotNull(Find("absent", false));
             Assert.Empty(UsbRfidReader.FindActiveReaders("HID\\VID_FFFF"));
 
-            AddReader("found", "serial=4711\nconfigname=TALVETOR_V0_2RAW\nconfigcrc=9C22F153\n");
+            AddReader("found", "serial=4711\nmanufacturer=Acme\nproduct=Desk Reader\nconfigname=TALVETOR_V0_2RAW\nconfigcrc=9C22F153\n");
             using (var reader = Find("found"))
             {
                 Assert.True(reader.IsPresent);
                 Assert.False(reader.IsBootLoader);
                 Assert.Equal("0001", reader.ProductId);
-                Assert.Equal("Lorvara", reader.Vendor);
-                Assert.Equal("Card Reader", reader.Name);
+                Assert.Equal("Acme", reader.Vendor);
+                Assert.Equal("Desk Reader", reader.Name);
                 Assert.Equal("4711", reader.SerialNumber);
                 Assert.Equal("TALVETOR_V0_2RAW", reader.ConfigName);
                 Assert.Equal("9C22F153", reader.ConfigCrc);

@@ -24,7 +24,7 @@ namespace Lorvara.Tests
         public void LorvaraPDF_BuildsAJobPdfAsTheTrayProgramDoes()
         {
             // Pages as the driver hands them: image, pixel size and resolution.
-            var pages = new[] { (File: NetTests.DataPath("pdf", "page1.jpg"), Width: 170, Height: 220, Dpi: 20), (File: NetTests.DataPath("pdf", "page2.jpg"), Width: 200, Height: 100, Dpi: 50) };
+            var pages = new[] { (File: NetTests.DataPath("pdf", "page1.jpg"), Width: 170, Height: 220, Dpi: 40), (File: NetTests.DataPath("pdf", "page2.jpg"), Width: 200, Height: 100, Dpi: 50) };
             var file = Path.GetTempFileName();
             using (var pdf = new LorvaraPDF())
             {
@@ -48,7 +48,7 @@ namespace Lorvara.Tests
             Assert.Contains("Creator:         TALVETOR", info);
             Assert.Contains("Producer:        TALVETOR", info);
             Assert.Contains("Pages:           2", info);
-            Assert.Matches(@"Page    1 size:\s+612 x 792 pts", info);
+            Assert.Matches(@"Page    1 size:\s+306 x 396 pts", info);
             Assert.Matches(@"Page    2 size:\s+288 x 144 pts", info);
             var images = Tool("pdfimages", $"-list \"{file}\"");
             Assert.Matches(@"\n\s+1\s+0 image\s+170\s+220 ", images);

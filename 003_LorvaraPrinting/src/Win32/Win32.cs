@@ -25,7 +25,6 @@ namespace Lorvara.Printing.Win32
 		public const uint PRINTER_ATTRIBUTE_LOCAL = 0x40;
 		public const uint PRINTER_STATUS_ERROR = 0x02;
 		public const uint PRINTER_CONTROL_SET_STATUS = 4;
-		public const uint ERROR_INSUFFICIENT_BUFFER = 122;
 		public const uint ERROR_MORE_DATA = 234;
 
 		private const ushort DC_PAPERS = 2;

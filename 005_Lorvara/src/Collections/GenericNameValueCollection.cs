@@ -4,28 +4,21 @@ using System.Linq;
 
 namespace Lorvara.Collections {
     /// <summary>
-    /// Names, each with one or more values of T, in the order they were added.
+    /// Names, each with one or more values of T in the order they were added.
     /// </summary>
     public class GenericNameValueCollection<T> {
         private readonly Dictionary<string, List<T>> mValues;
-        private readonly List<string> mKeys = new List<string>();
 
         public GenericNameValueCollection(IEqualityComparer<string> comparer) {
             mValues = new Dictionary<string, List<T>>(comparer);
         }
-
-        public IEnumerable<string> Keys => mKeys;
 
         /// <summary>
         /// The first value of the name, or default(T) when there is none; setting replaces all.
         /// </summary>
         public T this[string name] {
             get => mValues.TryGetValue(name, out var list) ? list[0] : default(T);
-            set {
-                if (!mValues.ContainsKey(name))
-                    mKeys.Add(name);
-                mValues[name] = new List<T> { value };
-            }
+            set => mValues[name] = new List<T> { value };
         }
 
         public void Add(string name, T value) {

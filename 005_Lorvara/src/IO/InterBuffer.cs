@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using Lorvara.Net;
 
 namespace Lorvara.IO {
     /// <summary>
@@ -98,18 +99,6 @@ namespace Lorvara.IO {
             return true;
         }
 
-        private int IndexOf(byte[] pattern, int from) {
-            var s = mState;
-            for (var i = from; i <= s.End - pattern.Length; i++) {
-                var j = 0;
-                while (j < pattern.Length && s.Buffer[i + j] == pattern[j])
-                    j++;
-                if (j == pattern.Length)
-                    return i;
-            }
-            return -1;
-        }
-
         /// <summary>
         /// Moves the cursor to the next occurrence of pattern, reading as needed. False when the
         /// stream ends first; the cursor is then at the end.
@@ -119,7 +108,7 @@ namespace Lorvara.IO {
             // Kept relative to the start, which stays valid when reading moves the bytes.
             var from = s.Cursor - s.Start;
             for (; ; ) {
-                var idx = IndexOf(pattern, s.Start + from);
+                var idx = s.Buffer.IndexOf(pattern, s.Start + from, s.End);
                 if (idx >= 0) {
                     s.Cursor = idx;
                     return true;
@@ -152,7 +141,7 @@ namespace Lorvara.IO {
         public bool Find(bool remove, out bool atHit, byte[] pattern) {
             var s = mState;
             for (; ; ) {
-                var idx = IndexOf(pattern, s.Cursor);
+                var idx = s.Buffer.IndexOf(pattern, s.Cursor, s.End);
                 atHit = idx >= 0;
                 var next = atHit ? idx : s.End - pattern.Length + 1;
                 if (atHit || next > s.Cursor) {

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Lorvara.Net;
 
 namespace Lorvara.IO {
     /// <summary>
@@ -32,14 +33,10 @@ namespace Lorvara.IO {
             long windowOffset = 0;
             for (int n; (n = mStream.Read(window, filled, window.Length - filled)) > 0;) {
                 filled += n;
-                for (var i = 0; i <= filled - pattern.Length; i++) {
-                    var j = 0;
-                    while (j < pattern.Length && window[i + j] == pattern[j])
-                        j++;
-                    if (j == pattern.Length) {
-                        Position = (int)(windowOffset + i);
-                        return true;
-                    }
+                var i = window.IndexOf(pattern, 0, filled);
+                if (i >= 0) {
+                    Position = (int)(windowOffset + i);
+                    return true;
                 }
                 // Keeps the last bytes, which may hold the start of a hit.
                 var keep = System.Math.Min(filled, pattern.Length - 1);

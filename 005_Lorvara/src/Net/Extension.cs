@@ -71,11 +71,12 @@ namespace Lorvara.Net
         }
 
         /// <summary>
-        /// The first index at which pattern stands in data, or -1.
+        /// The first index from from at which pattern stands in data before end (its length
+        /// when negative), or -1.
         /// </summary>
-        public static Int32 IndexOf(this Byte[] data, Byte[] pattern)
+        public static Int32 IndexOf(this Byte[] data, Byte[] pattern, Int32 from = 0, Int32 end = -1)
         {
-            for (var i = 0; i <= data.Length - pattern.Length; i++)
+            for (var i = from; i <= (end < 0 ? data.Length : end) - pattern.Length; i++)
             {
                 var j = 0;
                 while (j < pattern.Length && data[i + j] == pattern[j])

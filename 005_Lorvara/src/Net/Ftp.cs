@@ -16,13 +16,11 @@ namespace Lorvara.Net
 	{
 		private const int DATA_TIMEOUT = 30 * 1000;
 
-		private readonly FtpServer<T> mServer;
 		private T mTarget;
 
 		public Ftp(FtpServer<T> server, T fileSystem, Telnet telnet)
 			: base(telnet)
 		{
-			mServer = server;
 			FileSystem = fileSystem;
 			CommandEncoding = Encoding.ASCII;
 		}

@@ -5,26 +5,23 @@ namespace Lorvara.Net
 {
     /// <summary>
     /// An RFC 6455 connection over a stream whose opening handshake is done. A server reads
-    /// masked frames and sends unmasked ones; a client the other way round. Ping is answered,
-    /// Close is confirmed and ends the data.
+    /// masked frames and sends unmasked ones. Ping is answered, Close is confirmed and ends
+    /// the data.
     /// </summary>
     public class WebSocket : IDisposable
     {
         private readonly object mSendLock = new object();
-        private readonly Random mRandom = new Random();
         private Stream mStream;
         private readonly bool mOwnsStream;
-        private readonly bool mIsClient;
         private WebSocketFrameHeader mFrame;
         private ulong mFrameLeft;
         private bool mCloseSent;
         private bool mCloseReceived;
 
-        public WebSocket(Stream strm, bool ownsStream, bool isClient = false)
+        public WebSocket(Stream strm, bool ownsStream)
         {
             mStream = strm;
             mOwnsStream = ownsStream;
-            mIsClient = isClient;
         }
 
         public int ReceiveTimeout { get { return mStream.ReadTimeout; } set { mStream.ReadTimeout = value; } }
@@ -65,30 +62,20 @@ namespace Lorvara.Net
         {
             var frame = new MemoryStream();
             frame.WriteByte((byte)(0x80 | (int)type));
-            var mask = mIsClient ? 0x80 : 0x00;
             if (count < 126)
-                frame.WriteByte((byte)(mask | count));
+                frame.WriteByte((byte)count);
             else if (count <= ushort.MaxValue)
             {
-                frame.WriteByte((byte)(mask | 126));
+                frame.WriteByte((byte)126);
                 frame.WriteInt16(((short)(ushort)count).NetworkByteOrder());
             }
             else
             {
-                frame.WriteByte((byte)(mask | 127));
+                frame.WriteByte((byte)127);
                 frame.WriteInt32(0);
                 frame.WriteInt32(count.NetworkByteOrder());
             }
-            var payload = new byte[count];
-            Array.Copy(buffer, offset, payload, 0, count);
-            if (mIsClient)
-            {
-                var key = new byte[4];
-                mRandom.NextBytes(key);
-                frame.WriteBytes(key);
-                new WebSocketFrameHeader { Mask = key }.ApplyMask(payload, 0, count);
-            }
-            frame.WriteBytes(payload);
+            frame.Write(buffer, offset, count);
             lock (mSendLock)
             {
                 mStream.Write(frame.GetBuffer(), 0, (int)frame.Length);
