@@ -140,6 +140,7 @@ namespace Lorvara.Printing
 				// copied out.
 				fixed (byte* x = tData)
 				{
+					Win32.Win32.Unpin(tData);
 					Win32.Win32.PRINTER_INFO_8* pPrinterInfo8 = (Win32.Win32.PRINTER_INFO_8*)x;
 
 					if (!Win32.Win32.ISNULL(pPrinterInfo8->pDevMode))
@@ -200,6 +201,7 @@ namespace Lorvara.Printing
 			{
 				fixed (byte* x = tData)
 				{
+					Win32.Win32.Unpin(tData);
 					Win32.Win32.PRINTER_INFO_9* pPrinterInfo9 = (Win32.Win32.PRINTER_INFO_9*)x;
 
 					if (!Win32.Win32.ISNULL(pPrinterInfo9->pDevMode))

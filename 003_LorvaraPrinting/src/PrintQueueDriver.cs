@@ -29,6 +29,7 @@ namespace Lorvara.Printing
 				{
 					fixed (byte* x = tData)
 					{
+						Win32.Win32.Unpin(tData);
 						Win32.Win32.DRIVER_INFO_6* pDriverInfo6 = (Win32.Win32.DRIVER_INFO_6*)x;
 						// FILETIME is split into two 32-bit halves; the high half is shifted left
 						// 32 bits and ORed with the low half to give the 64-bit count that

@@ -13,7 +13,10 @@ namespace Lorvara.Printing
 			if (!this.GetPrinter(2, out tData))
 				return default(T);
 			fixed (byte* x = tData)
+			{
+				Win32.Win32.Unpin(tData);
 				return selector(*(Win32.Win32.PRINTER_INFO_2*)x);
+			}
 		}
 
 		/// <summary>

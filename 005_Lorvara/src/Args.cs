@@ -250,6 +250,8 @@ namespace Lorvara {
             }
             int firstPosition = 0;
             bool quotes = false;
+            // Text before an opening quote stays part of the token, as in -config:"my file.json".
+            string prefix = "";
             List<string> sl = new List<string>();
             for (int i = 0; i < arguments.Length; i++) {
                 // Spaces split tokens only outside quotes; runs of spaces produce no empty tokens.
@@ -264,10 +266,12 @@ namespace Lorvara {
                     // A closing quote ends the token even when empty, so "" yields an empty string
                     // argument.
                     if (quotes) {
-                        sl.Add(arguments.Substring(firstPosition, i - firstPosition));
+                        sl.Add(prefix + arguments.Substring(firstPosition, i - firstPosition));
+                        prefix = "";
+                    } else {
+                        prefix = arguments.Substring(firstPosition, i - firstPosition);
                     }
-                    // The quote character itself is skipped in both cases, and text glued to an
-                    // opening quote such as a"b is dropped.
+                    // The quote character itself is skipped in both cases.
                     firstPosition = i + 1;
                     quotes = !quotes;
                 }
@@ -275,7 +279,7 @@ namespace Lorvara {
             // The last token gets no trailing space; an unclosed quote keeps its remainder as one
             // token.
             if (firstPosition < arguments.Length) {
-                sl.Add(arguments.Remove(0, firstPosition));
+                sl.Add(prefix + arguments.Remove(0, firstPosition));
             }
             return sl.ToArray();
         }

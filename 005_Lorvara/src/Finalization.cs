@@ -19,10 +19,10 @@ namespace Lorvara {
   public static event Action Run;
 
     /// <summary>
-    /// Once the static class of this singleton applicion
-    /// is finalized this instance will also run a finalizer.
+    /// .NET runs no finalizers when the process exits, so the exit disposes this instance;
+    /// disposing suppresses the finalizer, so Run is raised once.
     /// </summary>
-    private Finalization() { }
+    private Finalization() => AppDomain.CurrentDomain.ProcessExit += (s, e) => Dispose();
     /// <summary>
     /// The disposing flag is ignored, so the finalizer raises Run exactly as Dispose does.
     /// </summary>

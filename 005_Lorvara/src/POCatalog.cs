@@ -28,9 +28,9 @@ namespace Lorvara
                 return new POCatalog();
             }
 
-            // An entry is a msgid, a msgstr and a blank line, so the last entry only matches if
-            // the file ends with a blank line. Singleline lets both parts span continuation lines.
-            var matches = Regex.Matches(File.ReadAllText(filename, Encoding.UTF8), "^msgid(?<msgid>.*?)\r?\nmsgstr(?<msgstr>.*?)\r?\n\r?\n", RegexOptions.CultureInvariant | RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Singleline);
+            // An entry is a msgid, a msgstr and a blank line or the end of the file. Singleline
+            // lets both parts span continuation lines.
+            var matches = Regex.Matches(File.ReadAllText(filename, Encoding.UTF8), "^msgid(?<msgid>.*?)\r?\nmsgstr(?<msgstr>.*?)(\r?\n\r?\n|\r?\n?\\z)", RegexOptions.CultureInvariant | RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Singleline);
             String key, val;
             var retVal = new POCatalog();
 

@@ -69,9 +69,12 @@ static void device_path(const char *id, char *out, size_t size)
     char vid[16], pid[16];
     reader_get(id, "vid", "1DA6", vid, sizeof vid);
     reader_get(id, "pid", "0001", pid, sizeof pid);
-    snprintf(out, size, "\\\\?\\hid#vid_%s&pid_%s#%s#{4d1e55b2-f16f-11cf-88cb-001111000030}", vid, pid, id);
+    snprintf(out, size, "\\\\?\\hid#vid_%s&pid_%s#", vid, pid);
     for (char *c = out; *c; c++)
         *c = (char)tolower((unsigned char)*c);
+    /* The reader id keeps its case: it names the reader's files. */
+    size_t len = strlen(out);
+    snprintf(out + len, size - len, "%s#{4d1e55b2-f16f-11cf-88cb-001111000030}", id);
 }
 
 /* The reader id of a device path that names it as it is now; -1 otherwise. */

@@ -1,9 +1,10 @@
 /*
  * Stand-in for winspool.drv (the print spooler) on Linux. Printers are folders under
  * $LORVARA_WINAPI_DIR/printers/<name>/ holding:
- *   printer.conf   key=value lines: port, portmonitor, portdescription, driver, driverdate
- *                  (YYYY-MM-DD), attributes, color, duplex, collate, staple, copies,
- *                  bins (a;b), papers (code:name:width:height;..., tenths of a millimetre)
+ *   printer.conf   key=value lines: port (several separated by commas), portmonitor,
+ *                  portdescription, driver, driverdate (YYYY-MM-DD), comment, location,
+ *                  attributes, color, duplex, collate, staple, copies, bins (a;b),
+ *                  papers (code:name:width:height;..., tenths of a millimetre)
  *   status         the printer status (decimal)
  *   devmode.global, devmode.user   the DEVMODEs of levels 8 and 9
  *   data/<key>/<value>             printer data: 4 bytes type, then the value
@@ -696,17 +697,22 @@ EXPORT BOOL EnumPortsW(const WCHAR *pName, DWORD Level, unsigned char *pPorts, D
     for (int i = 0; i < n; i++) {
         PRINTER p = {0};
         printer_path(names[i], p.dir, sizeof p.dir);
-        char port[512];
+        char port[512], *save = NULL;
         conf_of(&p, "port", "", port, sizeof port);
-        int seen = !*port;
-        for (int j = 0; j < count && !seen; j++)
-            seen = !strcmp(ports[j], port);
-        if (seen)
-            continue;
-        snprintf(ports[count], 512, "%s", port);
-        conf_of(&p, "portmonitor", "Local Port", monitors[count], 512);
-        conf_of(&p, "portdescription", "Local Port", descriptions[count], 512);
-        count++;
+        /* A printer's ports are separated by commas; each is listed once. */
+        for (char *one = strtok_r(port, ",", &save); one && count < 256; one = strtok_r(NULL, ",", &save)) {
+            while (*one == ' ')
+                one++;
+            int seen = !*one;
+            for (int j = 0; j < count && !seen; j++)
+                seen = !strcmp(ports[j], one);
+            if (seen)
+                continue;
+            snprintf(ports[count], 512, "%s", one);
+            conf_of(&p, "portmonitor", "Local Port", monitors[count], 512);
+            conf_of(&p, "portdescription", "Local Port", descriptions[count], 512);
+            count++;
+        }
     }
     BUILDER b = {0};
     size_t at = put(&b, NULL, sizeof(PORT_INFO_2W) * count);

@@ -24,6 +24,14 @@ namespace Lorvara.Tests
         }
     }
 
+    /// <summary>
+    /// The test assembly run as a program: subscribes to Finalization.Run and ends.
+    /// </summary>
+    public static class Program
+    {
+        public static void Main(string[] args) => Finalization.Run += () => File.WriteAllText(args[0], "ran");
+    }
+
     public class CallerProbe
     {
         public static Type Who() => Diagnostics.GetCallingType(typeof(CallerProbe));
@@ -34,8 +42,9 @@ namespace Lorvara.Tests
         [Fact]
         public void Args_ReadsSwitchesValuesAndAlternatives()
         {
-            var args = new Args("-a:1 -b 2 /c \"x y\" free -flag");
+            var args = new Args("-a:1 -b 2 /c \"x y\" free -flag -d:\"my file.json\"");
             Assert.Equal("1", args["a"]);
+            Assert.Equal("my file.json", args["d"]);
             Assert.Equal("2", args["B"]);
             Assert.Equal("x y", args["c"]);
             Assert.True(args.Exists("flag"));
@@ -99,13 +108,12 @@ namespace Lorvara.Tests
         }
 
         [Fact]
-        public void Finalization_RunsItsEventWhenTheInstanceGoes()
+        public void Finalization_RunsItsEventWhenTheProcessEnds()
         {
-            var ran = false;
-            Finalization.Run += () => ran = true;
-            var instance = (IDisposable)typeof(Finalization).GetField("Instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-            instance.Dispose();
-            Assert.True(ran);
+            var file = Path.GetTempFileName();
+            using (var p = System.Diagnostics.Process.Start("dotnet", $"\"{typeof(Program).Assembly.Location}\" \"{file}\""))
+                p.WaitForExit();
+            Assert.Equal("ran", File.ReadAllText(file));
         }
 
         [Fact]
@@ -198,13 +206,14 @@ namespace Lorvara.Tests
         }
 
         [Fact]
-        public void POCatalog_KeepsMsgidsThatDifferInCase()
+        public void POCatalog_KeepsMsgidsThatDifferInCaseAndTheLastEntry()
         {
             var file = Path.GetTempFileName();
-            File.WriteAllText(file, "msgid \"Save\"\nmsgstr \"Speichern\"\n\nmsgid \"save\"\nmsgstr \"\"\n\"sichern\\n\"\n\n", Encoding.UTF8);
+            File.WriteAllText(file, "msgid \"Save\"\nmsgstr \"Speichern\"\n\nmsgid \"save\"\nmsgstr \"\"\n\"sichern\\n\"\n\nmsgid \"Last\"\nmsgstr \"Letzte\"\n", Encoding.UTF8);
             var catalog = POCatalog.FromFile(file);
             Assert.Equal("Speichern", catalog.GetString("Save"));
             Assert.Equal("sichern\n", catalog.GetString("save"));
+            Assert.Equal("Letzte", catalog.GetString("Last"));
             Assert.Equal("Other", catalog.GetString("Other"));
         }
 

@@ -47,14 +47,14 @@ namespace Lorvara.Tests
         [Fact]
         public void UsbRfidReader_ReadsTheCardAndDrivesLedsAndBeeper()
         {
-            var log = AddReader("card", "card=0123456789\n");
-            using (var reader = Find("card"))
+            var log = AddReader("Desk-C", "card=0123456789\n");
+            using (var reader = Find("Desk-C"))
             {
                 Assert.Equal("0123456789", reader.ReadCardDataString());
                 Assert.True(reader.LedGreenOn());
                 Assert.True(reader.Beep());
                 // A long payload spans several reports each way.
-                AddReader("card", "card=" + new string('7', 150) + "\n");
+                AddReader("Desk-C", "card=" + new string('7', 150) + "\n");
                 Assert.Equal(new string('7', 150), reader.ReadCardDataString());
             }
             var lines = File.ReadAllLines(log);

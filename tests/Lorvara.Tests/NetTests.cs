@@ -94,6 +94,25 @@ namespace Lorvara.Tests
         }
 
         [Fact]
+        public void TcpServer_AnswersTwoClientsConnectedTogether()
+        {
+            using (var server = new UpperServer())
+            using (TcpClient first = new TcpClient(), second = new TcpClient())
+            {
+                server.Start(IPAddress.Loopback, 0);
+                first.Connect(IPAddress.Loopback, server.LocalEndPoint.Port);
+                second.Connect(IPAddress.Loopback, server.LocalEndPoint.Port);
+                foreach (var (client, line) in new[] { (first, "one"), (second, "two") })
+                {
+                    var strm = client.GetStream();
+                    strm.ReadTimeout = 5000;
+                    strm.Write(Encoding.ASCII.GetBytes(line + "\n"));
+                    Assert.Equal(line.ToUpperInvariant(), new StreamReader(strm).ReadLine());
+                }
+            }
+        }
+
+        [Fact]
         public void TelnetServer_ReadsCommandsWithTheirArguments()
         {
             using (var server = new EchoTelnetServer())

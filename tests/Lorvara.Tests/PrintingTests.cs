@@ -9,7 +9,7 @@ namespace Lorvara.Tests
 {
     public class PrintingTests
     {
-        private const string CONF = "port=TALV1:\nportmonitor=Talvetor Monitor\nportdescription=Talvetor Port\ndriver=Talvetor Driver\ndriverdate=2024-03-15\ncolor=1\nduplex=1\ncollate=1\nstaple=0\ncopies=99\nbins=Tray 1;Manual Feed\npapers=9:A4:2100:2970;1:Letter:2159:2794";
+        private const string CONF = "port=TALV1:,TALV2:\nportmonitor=Talvetor Monitor\nportdescription=Talvetor Port\ndriver=Talvetor Driver\ndriverdate=2024-03-15\ncolor=1\nduplex=1\ncollate=1\nstaple=0\ncopies=99\nbins=Tray 1;Manual Feed\npapers=9:A4:2100:2970;1:Letter:2159:2794";
 
         private static PrintQueue Queue(string name)
         {
@@ -140,10 +140,10 @@ namespace Lorvara.Tests
             Assert.Equal(new short[] { 9, 1 }, caps.Papers.Select(x => x.Value));
             Assert.Equal(2159, caps.Papers[1].Width);
 
-            var port = Assert.Single(pq.Ports);
-            Assert.Equal("TALV1:", port.Name);
-            Assert.Equal("Talvetor Port", port.Description);
-            Assert.Equal("Talvetor Monitor", port.MonitorName);
+            var ports = pq.Ports;
+            Assert.Equal(new[] { "TALV1:", "TALV2:" }, ports.Select(x => x.Name));
+            Assert.All(ports, x => Assert.Equal("Talvetor Port", x.Description));
+            Assert.Equal("Talvetor Monitor", ports[1].MonitorName);
 
             Assert.Equal(new DateTime(2024, 3, 15), pq.Driver.Date.ToUniversalTime());
         }

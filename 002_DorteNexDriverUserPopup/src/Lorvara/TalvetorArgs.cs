@@ -212,8 +212,8 @@ namespace Lorvara {
                     }
                 }
             }
-            // Text after the last separator is added; with an unclosed quote this is everything
-            // after the opening quote.
+            // Text after the last separator is added; with an unclosed quote this is the text
+            // before the opening quote and everything after it.
             if (start < arguments.Length) {
                 parts.Add(prefix + arguments.Remove(0, start));
             }

@@ -372,9 +372,13 @@ namespace Lorvara.Printing.Win32
 			return hPrinter;
 		}
 
+#if !NETCOREAPP
+		private static readonly Dictionary<byte[], GCHandle> sPins = new Dictionary<byte[], GCHandle>();
+#endif
+
 		/// <summary>
 		/// A buffer that never moves, because the spooler fills it with pointers into itself that
-		/// are read after the call.
+		/// are read after the call; Unpin ends that once a fixed statement holds it for reading.
 		/// </summary>
 		private static byte[] AllocPinned(uint size)
 		{
@@ -382,8 +386,25 @@ namespace Lorvara.Printing.Win32
 			return GC.AllocateArray<byte>((int)size, pinned: true);
 #else
 			var retVal = new byte[size];
-			GCHandle.Alloc(retVal, GCHandleType.Pinned);
+			lock (sPins)
+				sPins[retVal] = GCHandle.Alloc(retVal, GCHandleType.Pinned);
 			return retVal;
+#endif
+		}
+
+		/// <summary>
+		/// Frees the pin of a buffer that GetPrinter or GetPrinterDriver gave; on .NET the pinned
+		/// heap frees it with the array.
+		/// </summary>
+		public static void Unpin(byte[] pData)
+		{
+#if !NETCOREAPP
+			lock (sPins)
+				if (sPins.TryGetValue(pData, out var pin))
+				{
+					pin.Free();
+					sPins.Remove(pData);
+				}
 #endif
 		}
 
@@ -400,7 +421,10 @@ namespace Lorvara.Printing.Win32
 			var data = AllocPinned(needed);
 			fixed (byte* x = data)
 				if (!fill((IntPtr)x, needed).Ok)
+				{
+					Unpin(data);
 					return false;
+				}
 			pData = data;
 			return true;
 		}
@@ -426,6 +450,7 @@ namespace Lorvara.Printing.Win32
 			pStatus = 0;
 			if (!GetPrinter(hPrinter, 2, out byte[] data))
 				return false;
+			Unpin(data);
 			fixed (byte* x = data)
 				pStatus = ((PRINTER_INFO_2*)x)->Status;
 			return true;
@@ -444,6 +469,8 @@ namespace Lorvara.Printing.Win32
 				return new EnumJob[0];
 			var jobs = new EnumJob[count];
 			fixed (byte* x = data)
+			{
+				Unpin(data);
 				for (var i = 0; i < count; i++)
 				{
 					var job = ((JOB_INFO_1*)x)[i];
@@ -463,6 +490,7 @@ namespace Lorvara.Printing.Win32
 						Submitted = t.wYear == 0 ? DateTime.MinValue : new DateTime(t.wYear, t.wMonth, t.wDay, t.wHour, t.wMinute, t.wSecond, t.wMilliseconds, DateTimeKind.Utc),
 					};
 				}
+			}
 			return jobs;
 		}
 
@@ -529,8 +557,11 @@ namespace Lorvara.Printing.Win32
 				return new string[0];
 			var names = new string[count];
 			fixed (byte* x = data)
+			{
+				Unpin(data);
 				for (var i = 0; i < count; i++)
 					names[i] = SzToString(((PRINTER_INFO_4*)x)[i].pPrinterName);
+			}
 			return names;
 		}
 
@@ -546,11 +577,14 @@ namespace Lorvara.Printing.Win32
 				return null;
 			var ports = new EnumPort[count];
 			fixed (byte* x = data)
+			{
+				Unpin(data);
 				for (var i = 0; i < count; i++)
 				{
 					var port = ((PORT_INFO_2*)x)[i];
 					ports[i] = new EnumPort { PortName = SzToString(port.pPortName), MonitorName = SzToString(port.pMonitorName), Description = SzToString(port.pDescription) };
 				}
+			}
 			return ports;
 		}
 

@@ -13,8 +13,8 @@ using Lorvara.IO;
 namespace Lorvara.Net
 {
 	/// <summary>
-	/// Base for the FTP command server; every start, stop, certificate and black list change is
-	/// mirrored onto the passive data server so both listeners keep the same settings.
+	/// Base for the FTP command server; every start, stop and black list change is mirrored onto
+	/// the passive data server so both listeners keep the same settings.
 	/// </summary>
 	public abstract class FtpServer : TelnetServer
 	{

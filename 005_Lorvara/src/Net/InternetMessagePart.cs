@@ -161,7 +161,7 @@ namespace Lorvara.Net
 			get
 			{
 				// The charset is looked up once and cached; an unknown or unsupported charset
-				// falls back to ASCII instead of throwing.
+				// falls back to the default below instead of throwing.
 				// Form fields without a charset are UTF-8, as browsers send them; mail text is ASCII.
 				return (this.mEncoding == null) ? this.RetrieveEncoding(this.IsFormData ? Encoding.UTF8 : Encoding.ASCII) : this.mEncoding;
 			}

@@ -249,15 +249,18 @@ namespace Lorvara.Net
 		{
 			var state = (AcceptSocket)ar.AsyncState;
 
-			// When an async process is started, it's important to call
-			// EndAccept before disposing. So spawn a new accept.
-			try
+			// Spawns the next accept on another thread: a connection already waiting completes it
+			// inline, and its session must not hold up this one.
+			Task.Run(() =>
 			{
-				BeginAccept(state);
-			}
-			catch (Exception)
-			{
-			}
+				try
+				{
+					BeginAccept(state);
+				}
+				catch (Exception)
+				{
+				}
+			});
 
 			Socket sock = null;
 			try
