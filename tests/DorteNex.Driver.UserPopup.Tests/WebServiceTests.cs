@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
+using Bunit;
 using Lorvara.Stubs;
 using Newtonsoft.Json;
 using Xunit;
@@ -110,15 +111,19 @@ namespace DorteNex.Driver.UserPopup.Tests
         }
 
         [Fact]
-        public async Task SettingsChange_ReplacesTheTicketAndDeleteRemovesTheJob()
+        public void SettingsChange_ReplacesTheTicketAndDeleteRemovesTheJob()
         {
             var job = Uploaded(new byte[] { 1, 2, 3 }, new List<int>());
-            job.Ticket.Copies = 5;
-            job.Ticket.Staple = null;
-            job.Ticket.Punch = "punch-dual-left";
-            await PmdApi.SetJobTicket(job);
             var stored = mServices.Files[job.ApiIds[0]];
-            Assert.Equal(5, (int)stored.Ticket["copies"]);
+            using (var page = new BunitContext())
+            {
+                // The job settings form as the user changes it: copies, finishing, Save.
+                var form = page.Render<Shared.SettingsItem>(x => x.Add(p => p.Doc, job));
+                form.Find("input.job-setting-copies").Change(5);
+                form.Find("select.job-setting-punch").Change("punch-dual-left");
+                form.Find("button.btn-primary").Click();
+                form.WaitForAssertion(() => Assert.Equal(5, (int)stored.Ticket["copies"]), TimeSpan.FromSeconds(5));
+            }
             Assert.Null(stored.Ticket["finishing"]["staple"]);
             Assert.Equal("punch-dual-left", (string)stored.Ticket["finishing"]["punch"]);
 

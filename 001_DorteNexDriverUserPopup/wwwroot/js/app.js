@@ -11,7 +11,7 @@ function EnsureCollapseItems(hideAll, showLast) {
 }
 
 function EnsurePasswordFocus() {
-    document.querySelector('.userword input, input[type=password]')?.focus();
+    document.querySelector('.userpass input, input[type=password]')?.focus();
 }
 
 function EnsureUsernameFocus() {
