@@ -59,17 +59,25 @@ namespace Lorvara.Tests
                     ssl.AuthenticateAsClient("localhost");
                     strm = ssl;
                 }
-                strm.ReadTimeout = 5000;
-                var bytes = Encoding.ASCII.GetBytes(line + "\n");
-                strm.Write(bytes, 0, bytes.Length);
-                try
-                {
-                    return new StreamReader(strm).ReadLine();
-                }
-                catch (IOException)
-                {
-                    return null;
-                }
+                return Say(strm, line);
+            }
+        }
+
+        /// <summary>
+        /// Sends a line and reads the answer; null when none comes.
+        /// </summary>
+        private static string Say(Stream strm, string line)
+        {
+            strm.ReadTimeout = 5000;
+            var bytes = Encoding.ASCII.GetBytes(line + "\n");
+            strm.Write(bytes, 0, bytes.Length);
+            try
+            {
+                return new StreamReader(strm).ReadLine();
+            }
+            catch (IOException)
+            {
+                return null;
             }
         }
 
@@ -102,13 +110,8 @@ namespace Lorvara.Tests
                 server.Start(IPAddress.Loopback, 0);
                 first.Connect(IPAddress.Loopback, server.LocalEndPoint.Port);
                 second.Connect(IPAddress.Loopback, server.LocalEndPoint.Port);
-                foreach (var (client, line) in new[] { (first, "one"), (second, "two") })
-                {
-                    var strm = client.GetStream();
-                    strm.ReadTimeout = 5000;
-                    strm.Write(Encoding.ASCII.GetBytes(line + "\n"));
-                    Assert.Equal(line.ToUpperInvariant(), new StreamReader(strm).ReadLine());
-                }
+                Assert.Equal("ONE", Say(first.GetStream(), "one"));
+                Assert.Equal("TWO", Say(second.GetStream(), "two"));
             }
         }
 

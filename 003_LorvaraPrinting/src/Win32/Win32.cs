@@ -450,9 +450,11 @@ namespace Lorvara.Printing.Win32
 			pStatus = 0;
 			if (!GetPrinter(hPrinter, 2, out byte[] data))
 				return false;
-			Unpin(data);
 			fixed (byte* x = data)
+			{
+				Unpin(data);
 				pStatus = ((PRINTER_INFO_2*)x)->Status;
+			}
 			return true;
 		}
 

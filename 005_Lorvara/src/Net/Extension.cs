@@ -71,8 +71,8 @@ namespace Lorvara.Net
         }
 
         /// <summary>
-        /// The first index from from at which pattern stands in data before end (its length
-        /// when negative), or -1.
+        /// The first index, at or after from, at which pattern stands in data before end (the
+        /// length of data when end is negative), or -1.
         /// </summary>
         public static Int32 IndexOf(this Byte[] data, Byte[] pattern, Int32 from = 0, Int32 end = -1)
         {
