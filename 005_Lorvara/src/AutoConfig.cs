@@ -90,7 +90,8 @@ namespace Lorvara
 
                 if (File.Exists(filename))
                 {
-                    Filename = filename;
+                    // Kept in full, as the watcher reports full paths.
+                    Filename = Path.GetFullPath(filename);
 
                     foreach (var assm in AppDomain.CurrentDomain.GetAssemblies())
                         Assemblies.TryAdd(assm.FullName, new Auto { Assm = assm });
@@ -98,7 +99,7 @@ namespace Lorvara
                     LoadSection(filename, GetTypes());
 
                     Watcher = new FileSystemWatcher();
-                    Watcher.Path = Path.GetDirectoryName(filename);
+                    Watcher.Path = Path.GetDirectoryName(Filename);
                     Watcher.Filter = Path.GetFileName(filename);
                     Watcher.IncludeSubdirectories = false;
                     Watcher.NotifyFilter = NotifyFilters.LastWrite;

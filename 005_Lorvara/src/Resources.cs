@@ -40,16 +40,22 @@ namespace Lorvara
             => Resources.GetString(type.Assembly, name);
 
         public static Icon GetIcon(Assembly resourceAssembly, String name)
-            => new Icon(GetStream(resourceAssembly, name));
+        {
+            using (var stream = GetStream(resourceAssembly, name))
+                return new Icon(stream);
+        }
         /// <summary>
         /// Icon picks the image in the file closest to the requested size.
         /// </summary>
         public static Icon GetIcon(Assembly resourceAssembly, String name, int width, int height)
-            => new Icon(GetStream(resourceAssembly, name), width, height);
+        {
+            using (var stream = GetStream(resourceAssembly, name))
+                return new Icon(stream, width, height);
+        }
         public static Icon GetIcon(Type type, String name)
-            => new Icon(GetStream(type, name));
+            => GetIcon(type.Assembly, name);
         public static Icon GetIcon(Type type, String name, int width, int height)
-            => new Icon(GetStream(type, name), width, height);
+            => GetIcon(type.Assembly, name, width, height);
 
         /// <summary>
         /// The stream is not disposed, because a Bitmap made from a stream needs that stream open

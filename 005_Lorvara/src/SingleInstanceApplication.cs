@@ -70,6 +70,14 @@ namespace Lorvara {
 
     protected virtual void Dispose(bool disposing) {
       if (this.mMutex != null) {
+        // A held mutex is let go first, so another instance can take it at once.
+        if (mAquired) {
+          try {
+            this.mMutex.ReleaseMutex();
+          } catch (ApplicationException) {
+          }
+          mAquired = false;
+        }
         this.mMutex.Dispose();
         this.mMutex = null;
       }
@@ -77,10 +85,10 @@ namespace Lorvara {
 
     public bool Aquire() {
       try {
-        // The owner may re-enter the mutex, so releasing first keeps the hold count at one.
+        // An instance that holds the mutex keeps it; letting go to wait again would hand it to
+        // another process for that moment.
         if (mAquired) {
-          this.mMutex.ReleaseMutex();
-          mAquired = false;
+          return true;
         }
         try {
           mAquired = this.mMutex.WaitOne(0, false);

@@ -136,13 +136,13 @@ namespace Lorvara
                 }
 
                 // Layout is "<PRI> timestamp device pid-thread-sequence message". For example,
-                // level 3 at 2:05 pm gives "<  3> 2024-01-01T14:05:00.0000000 HOST 1234-7-00042
+                // level 3 at 2:05 pm gives "<3> 2024-01-01T14:05:00.0000000 HOST 1234-7-00042
                 // text". The "o" round-trip format keeps the DateTime kind, so a local time
                 // carries its offset.
                 byte[] pPayload = System.Text.UTF8Encoding.UTF8.GetBytes(
                     string.Format(CultureInfo.InvariantCulture,
                     "<{0}> {1:o} {2} {3}-{4}-{5} {6}",
-                        pLevel.ToString().PadLeft(3, ' '),
+                        pLevel,
                         pDateTime,
                         mDeviceName,
                         Process.GetCurrentProcess().Id,

@@ -63,12 +63,17 @@ namespace Lorvara.Tests
         [Fact]
         public void AutoConfig_SetsStaticAndNestedMembersFromTheFile()
         {
-            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
-            var file = Path.Combine(dir, "autoconfig.json");
+            // A bare file name, in the current folder.
+            var file = Path.GetRandomFileName() + ".json";
             File.WriteAllText(file, "{ \"Lorvara.Tests.AutoConfigTarget\": { \"Number\": 5, \"Child\": { \"Name\": \"deep\" } } }");
             AutoConfig.Init(file);
             Assert.Equal(5, AutoConfigTarget.Number);
             Assert.Equal("deep", AutoConfigTarget.Child.Name);
+
+            // A change to the file is loaded again.
+            File.WriteAllText(file, "{ \"Lorvara.Tests.AutoConfigTarget\": { \"Number\": 6 } }");
+            Assert.True(SpinWait.SpinUntil(() => AutoConfigTarget.Number == 6, 10000));
+            File.Delete(file);
         }
 
         [Fact]

@@ -53,6 +53,19 @@ namespace Lorvara.Tests
             protected override Stream CreateSecureStream(Stream strm) => strm;
         }
 
+        /// <summary>
+        /// Listens for IPv6 and IPv4 on one socket, so an IPv4 client's local address is IPv4-mapped.
+        /// </summary>
+        private class DualModeServer : Server
+        {
+            protected override void CreateServerSocket(IPEndPoint ep)
+            {
+                mServerSocket = new Socket(AddressFamily.InterNetworkV6, SocketType.Stream, ProtocolType.Tcp) { DualMode = true };
+                mServerSocket.Bind(new IPEndPoint(IPAddress.IPv6Any, ep.Port));
+                mServerSocket.Listen(100);
+            }
+        }
+
         private static string Curl(Server server, string path, params string[] args)
         {
             var psi = new ProcessStartInfo("curl") { RedirectStandardError = true, RedirectStandardOutput = true };
@@ -93,21 +106,27 @@ namespace Lorvara.Tests
             using (var server = Started(new Server()))
             {
                 UploadListDownload(server);
+                // The port in use: the start fails and says so.
+                using (var other = new Server())
+                    Assert.ThrowsAny<SocketException>(() => other.Start(IPAddress.Loopback, server.LocalEndPoint.Port, 0));
+            }
 
-                using (var client = new TcpClient())
-                {
-                    client.Connect(IPAddress.Loopback, server.LocalEndPoint.Port);
-                    var strm = client.GetStream();
-                    strm.ReadTimeout = 5000;
-                    var reader = new StreamReader(strm);
-                    strm.Write(Encoding.ASCII.GetBytes("USER x\r\nCWD /\r\nMKD sub\r\nMKD no/sub\r\nPWD\r\n"));
-                    Assert.StartsWith("220", reader.ReadLine());
-                    Assert.StartsWith("230", reader.ReadLine());
-                    Assert.StartsWith("250", reader.ReadLine());
-                    Assert.Equal("257 \"/sub\" OK", reader.ReadLine());
-                    Assert.StartsWith("550", reader.ReadLine());
-                    Assert.Equal("257 \"/\"", reader.ReadLine());
-                }
+            using (var server = Started(new DualModeServer()))
+            using (var client = new TcpClient())
+            {
+                client.Connect(IPAddress.Loopback, server.LocalEndPoint.Port);
+                var strm = client.GetStream();
+                strm.ReadTimeout = 5000;
+                var reader = new StreamReader(strm);
+                strm.Write(Encoding.ASCII.GetBytes("USER x\r\nCWD /\r\nMKD sub\r\nMKD no/sub\r\nPWD\r\nRMD nothere\r\nPASV\r\n"));
+                Assert.StartsWith("220", reader.ReadLine());
+                Assert.StartsWith("230", reader.ReadLine());
+                Assert.StartsWith("250", reader.ReadLine());
+                Assert.Equal("257 \"/sub\" OK", reader.ReadLine());
+                Assert.StartsWith("550", reader.ReadLine());
+                Assert.Equal("257 \"/\"", reader.ReadLine());
+                Assert.StartsWith("550", reader.ReadLine());
+                Assert.StartsWith("227 Entering Passive Mode (127,0,0,1,", reader.ReadLine());
             }
         }
 

@@ -110,7 +110,7 @@ namespace Lorvara.Tests
                 request.Content = new StreamContent(new MemoryStream(new byte[5000]));
                 var response = await client.SendAsync(request);
                 Assert.StartsWith("POST /up a= b= body=5000\n", await response.Content.ReadAsStringAsync());
-                Assert.Contains(response.Headers.GetValues("Set-Cookie"), x => x.StartsWith("seen=yes;"));
+                Assert.StartsWith("seen=yes;", Assert.Single(response.Headers.GetValues("Set-Cookie")));
             }
         }
 

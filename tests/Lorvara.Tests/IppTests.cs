@@ -88,10 +88,13 @@ namespace Lorvara.Tests
         [Fact]
         public void GetPrinterAttributes_FromIpptoolIsReadAndAnswered()
         {
+            // The file's second request asks for "all".
             RunIpptool("get-printer-attributes.test");
             Assert.True(mRequests.TryDequeue(out var r));
             Assert.Equal(new Version(2, 0), r.Request.Version);
             Assert.Contains("printer-name", r.Request.RequestedAttributes);
+            Assert.True(mRequests.TryDequeue(out r));
+            Assert.Equal(new[] { "all" }, r.Request.RequestedAttributes);
         }
 
         [Fact]
@@ -131,6 +134,14 @@ namespace Lorvara.Tests
             Assert.Equal("kept", back.First(x => x.Name == "reserved")[0]);
             var unsupported = back.Single(x => x.GroupTag == IppTag.IPP_TAG_UNSUPPORTED_GROUP);
             Assert.Equal(new object[] { "nothing" }, unsupported.ToArray());
+
+            // A range 1-9, then the integer 5 as a further value of the same attribute.
+            var raw = new byte[] { 2, 0, 0, 0x0B, 0, 0, 0, 1, 0x04, 0x33, 0, 1, (byte)'r', 0, 8, 0, 0, 0, 1, 0, 0, 0, 9, 0x21, 0, 0, 0, 4, 0, 0, 0, 5, 0x03 };
+            ms = new MemoryStream();
+            Ipp.ReadFrom(new MemoryStream(raw)).WriteTo(ms);
+            ms.Position = 0;
+            var point = (IppRange)Ipp.ReadFrom(ms).Single()[1];
+            Assert.Equal((5, 5), (point.Lower, point.Upper));
         }
 
         [Fact]

@@ -57,7 +57,7 @@ namespace Lorvara.Tests
             var listener = new SysLogTraceListener(IPAddress.Loopback, ((IPEndPoint)udp.Client.LocalEndPoint).Port);
             listener.TraceEvent(new TraceEventCache(), "tests", TraceEventType.Error, 1, "disk {0}", "full");
             var text = Receive(udp);
-            Assert.StartsWith("<  3> ", text);
+            Assert.StartsWith("<3> ", text);
             Assert.EndsWith("disk full" + Environment.NewLine, text);
         }
 
@@ -70,7 +70,7 @@ namespace Lorvara.Tests
             SysLog.Log(Severity.Debug, "not {0}", "sent");
             SysLog.Log(Severity.Warning, "low {0}", "space");
             var text = Receive(udp);
-            Assert.StartsWith("<  4> ", text);
+            Assert.StartsWith("<4> ", text);
             Assert.EndsWith(" low space", text);
         }
 

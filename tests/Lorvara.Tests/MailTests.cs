@@ -57,6 +57,8 @@ namespace Lorvara.Tests
                     args = args.Concat(new[] { "--ssl-reqd", "--cacert", NetTests.DataPath("tls", "cert.pem") }).ToArray();
                 Curl(args);
                 Assert.True(server.Messages.TryTake(out var received, 5000));
+                // Its last line starts with a dot, which curl doubles and the server drops again.
+                Assert.Equal(File.ReadAllBytes(MESSAGE), received);
                 using (var mail = new MailMessage(new MemoryStream(received)))
                 {
                     Assert.Equal("Grüße aus Berlin", mail.Subject);
@@ -90,6 +92,15 @@ namespace Lorvara.Tests
                     Assert.Equal(mail.Parts[0].GetContentString(), back.Parts[0].GetContentString());
                 }
             }
+        }
+
+        [Fact]
+        public void MailMessage_DeepInspectionOpensAForwardedMessageInANestedPart()
+        {
+            var text = "Content-Type: multipart/mixed; boundary=\"A\"\r\n\r\n--A\r\nContent-Type: multipart/mixed; boundary=\"B\"\r\n\r\n"
+                + "--B\r\nContent-Type: message/rfc822\r\n\r\nContent-Type: text/plain\r\n\r\nforwarded\r\n--B--\r\n--A--\r\n";
+            using (var mail = new MailMessage(new MemoryStream(Encoding.ASCII.GetBytes(text)), true))
+                Assert.Equal("forwarded", mail.Parts[0].Parts[0].GetContentString().TrimEnd());
         }
 
         [Fact]

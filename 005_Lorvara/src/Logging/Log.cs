@@ -18,8 +18,8 @@ namespace Lorvara.Logging {
         }
 
         static Log() {
-            // GetEntryAssembly can return null in some hosts, so this initializer can throw there.
-            AppName = Assembly.GetEntryAssembly().GetName().Name;
+            // GetEntryAssembly can return null in some hosts; AppName then stays null until Init.
+            AppName = Assembly.GetEntryAssembly()?.GetName().Name;
         }
 
         public static void Init(string appName, TraceLevel level) {

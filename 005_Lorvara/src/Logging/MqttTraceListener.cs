@@ -113,6 +113,18 @@ namespace Lorvara.Logging {
             }
         }
 
+        /// <summary>
+        /// Close and Dispose end the connection; nothing is sent or reconnected after that.
+        /// </summary>
+        protected override void Dispose(bool disposing) {
+            if (disposing) {
+                mBroker = null;
+                mMqttClient.Disconnected -= MqttClient_Disconnected;
+                mMqttClient.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
         protected override void Trace(TraceEventType eventType, string message) {
             try {
                 // The queue is capped at 65535 entries; extra messages are discarded while the

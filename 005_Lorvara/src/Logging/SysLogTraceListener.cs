@@ -54,7 +54,7 @@ namespace Lorvara.Logging {
                     level = 7;
 
                 var bytes = Encoding.UTF8.GetBytes(string.Format(CultureInfo.InvariantCulture, "<{0}> {1:o} {2} {3}",
-                    level.ToString().PadLeft(3, ' '), System.DateTime.Now, Environment.MachineName, message));
+                    level, System.DateTime.Now, Environment.MachineName, message));
                 using (var sock = new System.Net.Sockets.Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp)) {
                     // Bytes past 4096 are cut off, which can split a multi-byte UTF-8 character.
                     sock.SendTo(bytes, bytes.Length > 4096 ? 4096 : bytes.Length, SocketFlags.None, mEndPoint);

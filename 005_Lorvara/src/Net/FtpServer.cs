@@ -76,6 +76,7 @@ namespace Lorvara.Net
 			{
 				Stop();
 				mPasvServer.Stop();
+				throw;
 			}
 			finally
 			{
@@ -104,6 +105,7 @@ namespace Lorvara.Net
 			{
 				Stop();
 				mPasvServer.Stop();
+				throw;
 			}
 			finally
 			{
@@ -132,6 +134,7 @@ namespace Lorvara.Net
 			{
 				Stop();
 				mPasvServer.Stop();
+				throw;
 			}
 			finally
 			{
@@ -160,6 +163,7 @@ namespace Lorvara.Net
 			{
 				Stop();
 				mPasvServer.Stop();
+				throw;
 			}
 			finally
 			{
@@ -551,9 +555,9 @@ namespace Lorvara.Net
 							continue;
 						}
 											
-						// Only the first four address bytes are sent, so the reply fits IPv4
-						// command connections only.
-						var ipArr = ((IPEndPoint) sock.LocalEndPoint).Address.GetAddressBytes(); //Data-Sender-Address, where the client shall connect to. We need to send it to them, so that they know which address to use.
+						// Only four address bytes are sent, so the reply fits IPv4 command
+						// connections only; one through a dual-mode listener sends its IPv4 address.
+						var ipArr = ((IPEndPoint) sock.LocalEndPoint).Address.MapToIPv4().GetAddressBytes(); //Data-Sender-Address, where the client shall connect to. We need to send it to them, so that they know which address to use.
 						var localPort = LocalDataEndPoint.Port;
 
 						ftp.WriteLine(string.Format(CultureInfo.InvariantCulture, "227 Entering Passive Mode ({0},{1},{2},{3},{4},{5}).", ipArr[0], ipArr[1], ipArr[2], ipArr[3], localPort / 256, localPort % 256));
@@ -669,7 +673,7 @@ namespace Lorvara.Net
 			T newRMdFileSystem;
 			if(!ftp.NavigateTo(out newRMdFileSystem))
 				return;
-			if(!newRMdFileSystem.IsFile)
+			if(newRMdFileSystem.Exists && !newRMdFileSystem.IsFile)
 			{
 				// If the working directory itself is removed, it moves to the parent first so it
 				// does not point at a removed directory.

@@ -181,6 +181,8 @@ namespace Lorvara.Net
 
 		MemoryStream mChunks;
 
+		Cookie[] mRequestCookies;
+
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="T:Lorvara.Net.Http"/> class.
@@ -291,6 +293,8 @@ namespace Lorvara.Net
 					Cookies.Add(new Cookie(cookieTrim, null));
 				}
 			}
+
+			mRequestCookies = Cookies.Cast<Cookie>().ToArray();
 		}
 
 		/// <summary>
@@ -428,9 +432,10 @@ namespace Lorvara.Net
 				}
 			}
 
-			// Every entry in Cookies is sent back, including those parsed from the request.
+			// Entries added to Cookies are sent; those parsed from the request are not sent back.
 			foreach (Cookie cookie in Cookies)
 			{
+				if (mRequestCookies.Any(x => ReferenceEquals(x, cookie))) continue;
 				this.Write("Set-Cookie");
 				this.Write(": ");
 				this.WriteLine(FormatCookie(cookie));

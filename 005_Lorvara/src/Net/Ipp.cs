@@ -248,12 +248,12 @@ namespace Lorvara.Net
 		}
 
 		/// <summary>
-		/// A null list means the client asked for no filter, so every attribute is wanted. Matching
+		/// A null list, or one holding the keyword "all", means every attribute is wanted. Matching
 		/// ignores case.
 		/// </summary>
 		public static bool NeedAttribute(string[] attributes, string attribute)
 		{
-			return attributes == null || attributes.Contains(attribute, StringComparer.InvariantCultureIgnoreCase);
+			return attributes == null || attributes.Contains("all", StringComparer.InvariantCultureIgnoreCase) || attributes.Contains(attribute, StringComparer.InvariantCultureIgnoreCase);
 		}
 
 		/// <summary>
@@ -383,7 +383,8 @@ namespace Lorvara.Net
 		}
 
 		/// <summary>
-		/// With a null list every attribute is written; otherwise only the names requested.
+		/// With a null list, or the keyword "all", every attribute is written; otherwise only the names
+		/// requested.
 		/// </summary>
 		public void GeneratePrinterAttributes(string []requestesAttributes, IppPrinterConfiguration printer)
 		{

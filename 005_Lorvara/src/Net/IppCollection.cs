@@ -904,7 +904,13 @@ namespace Lorvara.Net
                                 throw new Exception("IPP value not 4 bytes.");
                             }
 
-                            current.Add(Extension.NetworkByteOrder(Extension.ReadInt32(strm)));
+                            // An integer that joins a range attribute becomes a one-point range,
+                            // as SetValueTag turns the integers before a range.
+                            var integer = Extension.NetworkByteOrder(Extension.ReadInt32(strm));
+                            if ((current.ValueTag & IppTag.IPP_TAG_CUPS_MASK) == IppTag.IPP_TAG_RANGE)
+                                current.Add(new IppRange { Lower = integer, Upper = integer });
+                            else
+                                current.Add(integer);
                             break;
                         case IppTag.IPP_TAG_BOOLEAN:
                             if (length != 1)

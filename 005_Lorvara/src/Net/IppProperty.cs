@@ -61,11 +61,12 @@ namespace Lorvara.Net
 		}
 
 		/// <summary>
-		/// The next read looks the attribute up again in the current set.
+		/// The next read looks the attribute up again in the current set; a fixed value has no set
+		/// and stays.
 		/// </summary>
 		public void Invalidate()
 		{
-			mHasData = false;
+			mHasData = mIpp == null;
 		}
 
 		public static implicit operator IppProperty<T>(T arg)

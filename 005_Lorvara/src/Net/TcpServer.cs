@@ -297,8 +297,9 @@ namespace Lorvara.Net
 					// Wait for task to complete...
 					do
 					{
-						// Combine the token with the update blacklist token.
-						var cts = CancellationTokenSource.CreateLinkedTokenSource(mUpdateBlackList.Token, state.Token);
+						// Combine the token with the update blacklist token; disposed after each
+						// wait, so its links to the server's tokens do not pile up.
+						using var cts = CancellationTokenSource.CreateLinkedTokenSource(mUpdateBlackList.Token, state.Token);
 
 						// A list change cancels the linked token and the loop re-checks the
 						// address. It keeps waiting only while the client is still allowed;

@@ -63,10 +63,11 @@ namespace Lorvara.Net.Mail
                 // Timeouts are in milliseconds; the default of 30000 is 30 seconds.
                 mSocket.ReceiveTimeout = pWait;
                 mSocket.SendTimeout = pWait;
-                mSocket.Connect(pHostname, pPort);
 
                 try
                 {
+                    // Inside the try, so a refused connection disposes the new socket.
+                    mSocket.Connect(pHostname, pPort);
                     // The stream does not own the socket, so disposing the buffer leaves the
                     // socket open; Disconnect disposes the socket separately.
                     mBuffer = new InterBuffer(new NetworkStream(mSocket, false), true);
@@ -100,10 +101,11 @@ namespace Lorvara.Net.Mail
                 mSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 mSocket.ReceiveTimeout = pWait;
                 mSocket.SendTimeout = pWait;
-                mSocket.Connect(pIPAddress, pPort);
 
                 try
                 {
+                    // Inside the try, so a refused connection disposes the new socket.
+                    mSocket.Connect(pIPAddress, pPort);
                     mBuffer = new InterBuffer(new NetworkStream(mSocket, false), true);
                     
 #pragma warning disable CS8625

@@ -179,6 +179,7 @@ namespace Lorvara.Net.Mail {
         private class DataStream : Lorvara.IO.ReadOnlyStream {
             private bool mEndOfFile;
             private bool mEndOfFileWritten;
+            private bool mLineStart = true;
             private InterBuffer mBuffer;
 
             public DataStream(InterBuffer buffer) : base(buffer, false) {
@@ -208,7 +209,10 @@ namespace Lorvara.Net.Mail {
                     mBuffer.Forward(2, false);
                 }
 
-                return CopyBytes(buffer, offset, count);
+                // A dropped dot that was the last byte found so far gives nothing yet, which is not
+                // the end.
+                var read = CopyBytes(buffer, offset, count);
+                return read > 0 || count == 0 ? read : Read(buffer, offset, count);
             }
 
             private int CopyBytes(byte[] buffer, int offset, int count) {
@@ -220,7 +224,16 @@ namespace Lorvara.Net.Mail {
                     Array.Copy(local.Array, local.Offset, buffer, offset, count);
                     mBuffer.Remove(count, true);
                 }
-                return count;
+
+                // A line that starts with a dot came with one more dot in front, which is dropped;
+                // when that dot was all there was, the bytes behind it are taken.
+                var kept = offset;
+                for (var i = offset; i < offset + count; i++) {
+                    if (!mLineStart || buffer[i] != '.')
+                        buffer[kept++] = buffer[i];
+                    mLineStart = buffer[i] == '\n';
+                }
+                return kept > offset || count == 0 ? kept - offset : CopyBytes(buffer, offset, count);
             }
 
             private void EnsureEndOfFileWritten() {
