@@ -1954,6 +1954,9 @@ namespace Lorvara.PDF {
             // The pointer is read as a block of bytes, not as a terminated string. PDF data can
             // contain zero bytes, so only the length reported next marks where the document ends.
             var unmanaged = this.SaveToString();
+            // A failed save gives no pointer, and then no bytes.
+            if (unmanaged == IntPtr.Zero)
+                return null;
             // The array takes exactly the reported length, so a 48,000-byte document gives a
             // 48,000-element array. A reported length of 0 gives an empty array, and the copy
             // below then moves nothing.

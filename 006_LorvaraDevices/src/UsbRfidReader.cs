@@ -1306,12 +1306,16 @@ namespace Lorvara.Devices
         /// </summary>
         public bool Reload()
         {
-            ResetDevice();
+            // Locked as the commands are, so no command loses its handle halfway.
+            lock (this)
+            {
+                ResetDevice();
 
-            if (!IsPresent)
-                return false;
+                if (!IsPresent)
+                    return false;
 
-            return InitDevice();
+                return InitDevice();
+            }
         }
 
         /// <summary>

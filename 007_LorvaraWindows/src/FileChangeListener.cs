@@ -67,8 +67,8 @@ namespace Lorvara.Windows
             try
             {
                 // The watcher filter is a pattern, so the exact name is checked again before
-                // Changed is raised.
-                if (String.Equals(e.Name, mFilename))
+                // Changed is raised, ignoring case as Windows file names do.
+                if (String.Equals(e.Name, mFilename, StringComparison.OrdinalIgnoreCase))
                 {
                     if (Changed != null) Changed.Invoke(e.FullPath);
                 }
