@@ -102,17 +102,18 @@ public static class LoginState
     }
 
     /// <summary>
-    /// Gets the last values of the login state and resets one stale if a logout timer was set.
+    /// Gets the last values of the login state, then resets it if the logout timer is zero, or
+    /// refreshes the logout timer if configured.
     /// </summary>
     public static void GetLoginState(out PmdApiV1UploadRequest req, out DateTime dateTime)
     {
-	    ResetStateIfTimeoutOrRefresh();
-
 	    lock (UpdateLock)
         {
             req = LastData;
             dateTime = LastDataUpdate;
         }
+
+	    ResetStateIfTimeoutOrRefresh();
     }
 
     public static void GetTokenState(out RequestParam[] args, out DateTime dateTime)

@@ -151,6 +151,9 @@ internal static class PrintJobManager
             lock (DeleteJobsList)
             {
                 DeleterThread = null;
+                // A file queued after the loop ended found this thread still set; a new one takes it.
+                if (DeleteJobsList.Count > 0)
+                    (DeleterThread = new Thread(EnsureFileDeletion)).Start();
             }
         }
     }

@@ -35,9 +35,9 @@ namespace DorteNex.Driver.UserPopup
                 webClient.Headers["Content-Type"] = "application/json";
                 var response = webClient.UploadString(GetApiPath() + "/v1/drivers/version", "PUT", JsonConvert.SerializeObject(GetInfo()));
                 var info = JsonConvert.DeserializeObject<UpdateResponseInfo>(response);
-                // updateUrl is set even when no update is required.
+                // updateUrl is set even when there is no update; an optional update counts too.
                 updateUrl = info.latestVersionURL;
-                return info.updateRequired;
+                return info.updateAvailable || info.updateRequired;
             }
         }
     }

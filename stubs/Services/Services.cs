@@ -35,6 +35,8 @@ namespace Lorvara.Stubs
 
         public ConcurrentDictionary<string, StoredFile> Files { get; } = new ConcurrentDictionary<string, StoredFile>();
         public Version LatestVersion { get; set; } = new Version(1, 0, 0);
+        // Versions below it must update; without it, every version below the latest must.
+        public Version RequiredVersion { get; set; }
         public string LatestVersionUrl { get; set; } = "http://127.0.0.1/download";
         public string Url { get; }
 
@@ -219,7 +221,7 @@ namespace Lorvara.Stubs
                         majorVersion = LatestVersion.Major,
                         minorVersion = LatestVersion.Minor,
                         releaseVersion = Math.Max(0, LatestVersion.Build),
-                        updateRequired = version < LatestVersion,
+                        updateRequired = version < (RequiredVersion ?? LatestVersion),
                         updateAvailable = version < LatestVersion,
                         latestVersionURL = LatestVersionUrl,
                     });

@@ -126,6 +126,14 @@ namespace DorteNex.Driver.UserPopup.Tests
             }
             Assert.Null(stored.Ticket["finishing"]["staple"]);
             Assert.Equal("punch-dual-left", (string)stored.Ticket["finishing"]["punch"]);
+            using (var page = new BunitContext())
+            {
+                // Finishing back to None.
+                var form = page.Render<Shared.SettingsItem>(x => x.Add(p => p.Doc, job));
+                form.Find("select.job-setting-punch").Change("");
+                form.Find("button.btn-primary").Click();
+                form.WaitForAssertion(() => Assert.Null((string)stored.Ticket["finishing"]["punch"]), TimeSpan.FromSeconds(5));
+            }
 
             var local = job.FileStream.Name;
             job.Uploaded = DateTime.Now;
@@ -170,6 +178,8 @@ namespace DorteNex.Driver.UserPopup.Tests
         [Fact]
         public void UpdateCheck_ReportsANewerVersion()
         {
+            // An optional update: newer, but not required.
+            mServices.RequiredVersion = new Version(0, 0, 1);
             mServices.LatestVersion = new Version(99, 0, 0);
             Assert.True(UpdateApi.CheckForUpdate(out var url));
             Assert.Equal(mServices.LatestVersionUrl, url);

@@ -328,9 +328,11 @@ public class Index : ComponentBase, IDisposable
 
     public static void OnUpdateState()
     {
-        // Without the null check, Task.Run would get a null delegate when no page is subscribed.
-        // Task.Run keeps the caller from waiting on renders.
-        if (UpdateState != null) Task.Run(UpdateState);
+        // Without the null check, Task.Run would get a null delegate when no page is subscribed;
+        // the event is read once, as a page may unsubscribe meanwhile. Task.Run keeps the caller
+        // from waiting on renders.
+        var updateState = UpdateState;
+        if (updateState != null) Task.Run(updateState);
     }
 
     private async Task OnUpdateStateInternal()

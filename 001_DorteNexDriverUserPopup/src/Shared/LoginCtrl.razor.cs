@@ -285,9 +285,11 @@ namespace DorteNex.Driver.UserPopup.Shared
 		/// </summary>
 		public static void OnUpdateState()
 		{
-			if (UpdateState != null)
+			// Read once, as the last control may be disposed meanwhile.
+			var updateState = UpdateState;
+			if (updateState != null)
 			{
-				Task.Run(UpdateState);
+				Task.Run(updateState);
 			}
 		}
 

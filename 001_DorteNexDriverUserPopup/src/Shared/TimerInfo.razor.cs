@@ -12,9 +12,11 @@ public partial class TimerInfo : ComponentBase, IDisposable
 
 	public static void OnUpdateState()
 	{
-		if (UpdateState is not null)
+		// Read once, as the last timer may be disposed meanwhile.
+		var updateState = UpdateState;
+		if (updateState is not null)
 		{
-			Task.Run(UpdateState);
+			Task.Run(updateState);
 		}
 	}
 
