@@ -113,7 +113,8 @@ namespace Lorvara
 
         private static void Watcher_Changed(object sender, FileSystemEventArgs e)
         {
-            if (string.Equals(Filename, e.FullPath))
+            // Names are compared ignoring case, as Windows file names are.
+            if (string.Equals(Filename, e.FullPath, StringComparison.OrdinalIgnoreCase))
             {
                 // Only one reload runs at a time; change events that arrive while the flag is 1
                 // are dropped, because the reload reads the file anyway.
