@@ -383,8 +383,8 @@ namespace Lorvara.Net
 		}
 
 		/// <summary>
-		/// With a null list, or the keyword "all", every attribute is written; otherwise only the names
-		/// requested.
+		/// With a null list, or the keyword "all", every attribute is written; otherwise only the
+		/// names requested.
 		/// </summary>
 		public void GeneratePrinterAttributes(string []requestesAttributes, IppPrinterConfiguration printer)
 		{
