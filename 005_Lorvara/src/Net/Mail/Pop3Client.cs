@@ -85,16 +85,8 @@ namespace Lorvara.Net.Mail {
                 mBuffer.GotoBeyond(Encoding.ASCII.GetBytes("\r\n.\r\n"));
                 var seg = mBuffer.PeekBytes(false);
                 // Drops the trailing ".\r\n" of the terminator but keeps the CRLF that ends the
-                // last body line. A line that starts with a dot came with one more dot in front.
-                var start = seg.Offset;
-                var end = seg.Offset + seg.Count - 3;
-                for (var i = start; i < end; i++) {
-                    if (seg.Array[i] == '.' && (i == seg.Offset || seg.Array[i - 1] == '\n')) {
-                        pTargetStream.Write(seg.Array, start, i - start);
-                        start = i + 1;
-                    }
-                }
-                pTargetStream.Write(seg.Array, start, end - start);
+                // last body line.
+                pTargetStream.Write(seg.Array, seg.Offset, seg.Count - 3);
                 mBuffer.Remove(true);
 
                 // By default a retrieved message is marked for deletion; the server removes it

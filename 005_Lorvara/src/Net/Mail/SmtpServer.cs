@@ -179,7 +179,6 @@ namespace Lorvara.Net.Mail {
         private class DataStream : Lorvara.IO.ReadOnlyStream {
             private bool mEndOfFile;
             private bool mEndOfFileWritten;
-            private bool mLineStart = true;
             private InterBuffer mBuffer;
 
             public DataStream(InterBuffer buffer) : base(buffer, false) {
@@ -209,10 +208,7 @@ namespace Lorvara.Net.Mail {
                     mBuffer.Forward(2, false);
                 }
 
-                // A dropped dot that was the last byte found so far gives nothing yet, which is not
-                // the end.
-                var read = CopyBytes(buffer, offset, count);
-                return read > 0 || count == 0 ? read : Read(buffer, offset, count);
+                return CopyBytes(buffer, offset, count);
             }
 
             private int CopyBytes(byte[] buffer, int offset, int count) {
@@ -224,16 +220,7 @@ namespace Lorvara.Net.Mail {
                     Array.Copy(local.Array, local.Offset, buffer, offset, count);
                     mBuffer.Remove(count, true);
                 }
-
-                // A line that starts with a dot came with one more dot in front, which is dropped;
-                // when that dot was all there was, the bytes behind it are taken.
-                var kept = offset;
-                for (var i = offset; i < offset + count; i++) {
-                    if (!mLineStart || buffer[i] != '.')
-                        buffer[kept++] = buffer[i];
-                    mLineStart = buffer[i] == '\n';
-                }
-                return kept > offset || count == 0 ? kept - offset : CopyBytes(buffer, offset, count);
+                return count;
             }
 
             private void EnsureEndOfFileWritten() {
