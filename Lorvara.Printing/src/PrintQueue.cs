@@ -299,7 +299,7 @@ namespace Lorvara.Printing
 		/// <param name="pDocumentName">P document name.</param>
 		public bool StartDoc(string pDocumentName)
 		{
-			return this.StartDoc(pDocumentName, (string)null);
+			return this.StartDoc(pDocumentName, null);
 		}
 
 		/// <summary>
@@ -309,7 +309,7 @@ namespace Lorvara.Printing
 		/// <param name="pJobId">P job id.</param>
 		public bool StartDoc(string pDocumentName, out uint pJobId)
 		{
-			return this.StartDoc(pDocumentName, (string)null, out pJobId);
+			return this.StartDoc(pDocumentName, null, out pJobId);
 		}
 
 		/// <summary>
@@ -319,7 +319,7 @@ namespace Lorvara.Printing
 		/// <param name="pDataType">P data type.</param>
 		public bool StartDoc(string pDocumentName, string pDataType)
 		{
-			return this.StartDoc(pDocumentName, pDataType, (string)null);
+			return this.StartDoc(pDocumentName, pDataType, null);
 		}
 
 		/// <summary>
