@@ -367,7 +367,7 @@ namespace Lorvara.Windows
                 }
                 // Only running dependents are listed, so a later Start does not start ones that
                 // were already stopped.
-                EnumServiceStatus[] deps = EnumDependentServices(svc, (uint)SERVICE_ACTIVE);
+                EnumServiceStatus[] deps = EnumDependentServices(svc, SERVICE_ACTIVE);
 
                 // Null means the enumeration failed; an empty array means there are no running
                 // dependents.
