@@ -261,13 +261,13 @@ namespace Lorvara
                 switch (GetMember(type, name))
                 {
                     case FieldInfo field:
-                        type = (field as FieldInfo).FieldType;
+                        type = field.FieldType;
                         getValue = field.GetValue;
                         setValue = field.SetValue;
                         break;
 
                     case PropertyInfo property:
-                        type = (property as PropertyInfo).PropertyType;
+                        type = property.PropertyType;
                         getValue = property.GetValue;
                         setValue = property.SetValue;
                         break;
@@ -275,7 +275,7 @@ namespace Lorvara
                     // A nested type name moves to its static members, so there is no instance to
                     // read from.
                     case Type newType:
-                        type = newType as Type;
+                        type = newType;
                         instance = null;
                         getValue = null;
                         setValue = null;

@@ -1297,7 +1297,7 @@ namespace Lorvara.Net
                     // 4 big-endian bytes.
                     if (ipp.ValueTag > (IppTag)0xFF)
                     {
-                        strm.WriteByte((byte)0x7F);
+                        strm.WriteByte(0x7F);
                         Lorvara.Net.Extension.WriteInt32(strm, Lorvara.Net.Extension.NetworkByteOrder((int)ipp.ValueTag));
                     }
                     else
@@ -1324,7 +1324,7 @@ namespace Lorvara.Net
 
                     if (ipp.ValueTag > (IppTag)0xFF)
                     {
-                        strm.WriteByte((byte)0x7F);
+                        strm.WriteByte(0x7F);
                         Lorvara.Net.Extension.WriteInt32(strm, Lorvara.Net.Extension.NetworkByteOrder((int)ipp.ValueTag));
                     }
                     else
@@ -1374,7 +1374,7 @@ namespace Lorvara.Net
                             }
 
                             Lorvara.Net.Extension.WriteInt16(strm, Lorvara.Net.Extension.NetworkByteOrder((short)1));
-                            strm.WriteByte((byte)Convert.ToByte(Convert.ToBoolean(ipp[i], System.Globalization.CultureInfo.InvariantCulture)));
+                            strm.WriteByte(Convert.ToByte(Convert.ToBoolean(ipp[i], System.Globalization.CultureInfo.InvariantCulture)));
                         }
                         break;
                     case IppTag.IPP_TAG_TEXT:
@@ -1431,11 +1431,11 @@ namespace Lorvara.Net
                             strm.WriteByte((byte)t.Hour);
                             strm.WriteByte((byte)t.Minute);
                             strm.WriteByte((byte)t.Second);
-                            strm.WriteByte((byte)0);
+                            strm.WriteByte(0);
                             // A '-' sign with zero hours and minutes means exactly UTC.
                             strm.WriteByte((byte)'-');
-                            strm.WriteByte((byte)0);
-                            strm.WriteByte((byte)0);
+                            strm.WriteByte(0);
+                            strm.WriteByte(0);
                         }
                         break;
                     case IppTag.IPP_TAG_RESOLUTION:

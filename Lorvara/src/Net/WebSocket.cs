@@ -39,7 +39,7 @@ namespace Lorvara.Net
                 DataLength = (ulong)(head[1] & 0x7F),
             };
             if (frame.DataLength == 126)
-                frame.DataLength = (ushort)mStream.ReadUInt16().NetworkByteOrder();
+                frame.DataLength = mStream.ReadUInt16().NetworkByteOrder();
             else if (frame.DataLength == 127)
             {
                 frame.DataLength = 0;
@@ -66,12 +66,12 @@ namespace Lorvara.Net
                 frame.WriteByte((byte)count);
             else if (count <= ushort.MaxValue)
             {
-                frame.WriteByte((byte)126);
+                frame.WriteByte(126);
                 frame.WriteInt16(((short)(ushort)count).NetworkByteOrder());
             }
             else
             {
-                frame.WriteByte((byte)127);
+                frame.WriteByte(127);
                 frame.WriteInt32(0);
                 frame.WriteInt32(count.NetworkByteOrder());
             }
