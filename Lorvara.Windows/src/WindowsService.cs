@@ -43,7 +43,7 @@ namespace Lorvara.Windows
 
         public WindowsService(string name) : this(name, MAXIMUM_ALLOWED)
         { }
-        public WindowsService(string name, uint dwDesiredAccess) : this(name, OpenSCManager2(null, null, dwDesiredAccess))
+        public WindowsService(string name, uint dwDesiredAccess) : this(name, OpenSCManagerW(null, null, dwDesiredAccess))
         {
             // Set after the chained constructor has stored the handle, so only a handle opened
             // here is marked as owned.
@@ -115,7 +115,7 @@ namespace Lorvara.Windows
             }
             // No load order group and no tag. Dependencies are turned into the list of
             // null-terminated names the API expects.
-            using (HSERVICE svc = CreateService2(mSCM, InternalName, displayName, MAXIMUM_ALLOWED, serviceType,
+            using (HSERVICE svc = CreateServiceW(mSCM, InternalName, displayName, MAXIMUM_ALLOWED, serviceType,
                 startType, errorControl, filename, null, IntPtr.Zero, StringToMultiSzString(dependencies), username, password))
             {
                 return svc;
@@ -132,7 +132,7 @@ namespace Lorvara.Windows
         }
         private HSERVICE OpenService(string lpServiceName, uint dwDesiredAccess)
         {
-            return OpenService2(mSCM, lpServiceName, dwDesiredAccess);
+            return OpenServiceW(mSCM, lpServiceName, dwDesiredAccess);
         }
         /// <summary>
         /// Any state other than stopped or stop pending, including start pending and paused, counts
