@@ -28,7 +28,7 @@ namespace DorteNex.Driver.UserPopup {
 
 			// Both operations throw when the queue cannot be opened, before any file is read or
 			// written.
-			PrintQueue pq = new PrintQueue("TALVETOR Print", 983052u);
+			PrintQueue pq = new PrintQueue(Shared.PRINTERNAME, Shared.PRINTER_ALL_ACCESS);
 			if (!pq.IsValid) {
 				throw new Exception("Failed to open TALVETOR Print printer queue.");
 			}
@@ -40,7 +40,7 @@ namespace DorteNex.Driver.UserPopup {
 		}
 
 		public static void Restore(string sourceFilename) {
-			PrintQueue pq = new PrintQueue("TALVETOR Print", 983052u);
+			PrintQueue pq = new PrintQueue(Shared.PRINTERNAME, Shared.PRINTER_ALL_ACCESS);
 			if (!pq.IsValid) {
 				throw new Exception("Failed to open TALVETOR Print printer queue.");
 			}

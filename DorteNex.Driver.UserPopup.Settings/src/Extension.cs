@@ -24,9 +24,9 @@ namespace DorteNex.Driver.UserPopup {
 
 		public static void SetPrinterSettings(this PrintQueue pq, TalvetorSettings settings) {
 			unsafe {
-				// Type 3 is REG_BINARY; the struct is stored as its raw bytes, so its layout must
-				// stay unchanged for existing stored data to read back.
-				pq.SetPrinterData(REG_KUARIOSETTINGS, 3, (nint)(&settings), sizeof(TalvetorSettings));
+				// The struct is stored as its raw bytes, so its layout must stay unchanged for
+				// existing stored data to read back.
+				pq.SetPrinterData(REG_KUARIOSETTINGS, Lorvara.Printing.Win32.Win32.REG_BINARY, (nint)(&settings), sizeof(TalvetorSettings));
 			}
 		}
 

@@ -19,7 +19,6 @@ namespace DorteNex.Driver.UserPopup
     public class MainForm : Form
     {
         private const int SETTINGS_VERSION = 1;
-        private const uint PRINTER_ALL_ACCESS = 983052u;
 
         private TalvetorSettings mSettings;
         private ConfigFile mConfig = new ConfigFile();
@@ -194,7 +193,7 @@ namespace DorteNex.Driver.UserPopup
                 ReadValues();
             mSettings.Version = SETTINGS_VERSION;
             mSettings.Ticks = (ulong)DateTime.Now.Ticks;
-            var pq = new PrintQueue(Shared.PRINTERNAME, PRINTER_ALL_ACCESS);
+            var pq = new PrintQueue(Shared.PRINTERNAME, Shared.PRINTER_ALL_ACCESS);
             if (pq.IsValid)
                 pq.SetPrinterSettings(mSettings);
             File.WriteAllText(ConfigPath, JsonConvert.SerializeObject(mConfig, Formatting.Indented));

@@ -6,5 +6,7 @@ namespace DorteNex.Driver.UserPopup
         /// The printer name kept in one place. Change it here rather than where it is used.
         /// </summary>
         public const string PRINTERNAME = "TALVETOR Print";
+
+        public const uint PRINTER_ALL_ACCESS = 983052u;
     }
 }
