@@ -23,7 +23,7 @@ using static Lorvara.Win32;
 
 namespace DorteNex.Driver.UserPopup
 {
-    #region UPDATE JOBUIINFO
+    #region JOBUIINFO
     public class JobUIInfo
     {
         public string UniqueId { get; set; }
@@ -50,7 +50,7 @@ namespace DorteNex.Driver.UserPopup
     }
     #endregion
 
-    #region UPDATE SETTINGSINFO
+    #region SETTINGSINFO
     public class SettingsInfo
     {
         public bool ForceBlack { get; set; }
@@ -61,7 +61,7 @@ namespace DorteNex.Driver.UserPopup
     }
     #endregion
 
-    #region UPDATE PAHOMESSAGE
+    #region PAHOMESSAGE
     public class PahoMessage
     {
         public string topic { get; set; }
@@ -69,7 +69,7 @@ namespace DorteNex.Driver.UserPopup
     }
     #endregion
 
-    #region UPDATE FILENAMERES
+    #region FILENAMERES
     public class FilenameRes
     {
         public string Filename { get; set; }
@@ -77,7 +77,7 @@ namespace DorteNex.Driver.UserPopup
     }
     #endregion
 
-    #region MEMORYMAPPEDFILECONFIG
+    #region MEMORYMAPPEDFILESECURITY
     /// <summary><see cref="MemoryMappedFileSecurity"/> class.</summary>
     public class MemoryMappedFileSecurity : ObjectSecurity<System.IO.MemoryMappedFiles.MemoryMappedFileRights>
     {
@@ -106,7 +106,7 @@ namespace DorteNex.Driver.UserPopup
     }
     #endregion
 
-    #region UPDATE CONFIGFILE
+    #region CONFIGFILE
     public class ConfigFile
     {
         public bool topmost;
@@ -131,7 +131,7 @@ namespace DorteNex.Driver.UserPopup
     }
     #endregion
 
-    #region UPDATE EXTENSION
+    #region EXTENSION
     static partial class Extension
     {
         /// <summary>

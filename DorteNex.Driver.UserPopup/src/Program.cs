@@ -67,7 +67,7 @@ namespace DorteNex.Driver.UserPopup
             catch (Exception ex)
             {
                 Helper.LogFileWriteLine(ex);
-                MessageBox.Show("Unable to start the application. The secure file is invalid. Please logout and login again. If this problem persists, consider reinstalling the program.", Helper.AppName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show("Unable to start the application. The secure file is invalid. " + CONSIDER_REINSTALL, Helper.AppName, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
 
@@ -79,7 +79,7 @@ namespace DorteNex.Driver.UserPopup
             catch (Exception ex)
             {
                 Helper.LogFileWriteLine(ex);
-                MessageBox.Show("Unable to start the application. The config file is invalid. Please logout and login again. If this problem persists, consider reinstalling the program.", Helper.AppName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show("Unable to start the application. The config file is invalid. " + CONSIDER_REINSTALL, Helper.AppName, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
 
