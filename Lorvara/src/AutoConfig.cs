@@ -499,14 +499,14 @@ namespace Lorvara
 
             // Lower rank is better: parameter 0 decides first, later ones break ties; e.g. for
             // token 5 an int parameter beats a long.
-            var orda = constructors.OrderBy(x => CompareTypeWithToken(x.GetParameters()[0].ParameterType, values[0].Type));
+            var ordered = constructors.OrderBy(x => CompareTypeWithToken(x.GetParameters()[0].ParameterType, values[0].Type));
             for (int i = 1; i < values.Length; ++i)
             {
                 int index = i;
-                orda = orda.ThenBy(x => CompareTypeWithToken(x.GetParameters()[index].ParameterType, values[index].Type));
+                ordered = ordered.ThenBy(x => CompareTypeWithToken(x.GetParameters()[index].ParameterType, values[index].Type));
             }
 
-            return orda.First();
+            return ordered.First();
         }
 
         private static int CompareTypeWithToken(Type type, JTokenType tokenType)
