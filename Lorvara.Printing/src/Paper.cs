@@ -22,7 +22,7 @@ namespace Lorvara.Printing
 		public static double TenthsMillimeterToInch(int value)
 		{
 			// 254 tenths of a millimeter make one inch, so 2100 (A4 width) gives about 8.27 in.
-			return value / 254d;
+			return (double)value / INCH_IN_TENTHS_MILLIMETER;
 		}
 
 		/// <summary>
