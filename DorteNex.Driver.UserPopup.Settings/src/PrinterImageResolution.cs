@@ -3,7 +3,7 @@ namespace DorteNex.Driver.UserPopup {
     /// Supported print resolutions in DPI; DEFAULT_RESOLUTION must be one of RESOLUTIONS.
     /// </summary>
     static class PrinterImageResolution {
-        public static readonly int[] RESOLUTIONS = new int[] { 150, 200, 300, 600 };
+        public static readonly int[] RESOLUTIONS = new int[] { RESOLUTION_DRAFT, RESOLUTION_LOW, RESOLUTION_MEDIUM, RESOLUTION_HIGH };
 
         public const int RESOLUTION_DRAFT = 150;
         public const int RESOLUTION_LOW = 200;

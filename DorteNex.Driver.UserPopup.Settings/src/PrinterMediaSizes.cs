@@ -1,4 +1,5 @@
 using System;
+using Lorvara.Printing;
 
 namespace DorteNex.Driver.UserPopup {
     /// <summary>
@@ -14,7 +15,7 @@ namespace DorteNex.Driver.UserPopup {
 		/// Inches to tenths of a millimetre, since 1 inch is 25.4 mm or 254 tenths. The result is
 		/// truncated, not rounded: 8.5 gives 2159, and 3.875 gives 984.25, stored as 984.
 		/// </summary>
-		static int INCH2MMB10(double x) { return (int)((x) * 254); }
+		static int INCH2MMB10(double x) { return (int)(x * Paper.INCH_IN_TENTHS_MILLIMETER); }
 
         /// <summary>
         /// Entries are grouped by code range, ascending within each group.
