@@ -26,7 +26,7 @@ public static class LoginState
     /// <summary>
     /// Starts or refreshes the timer watchdog for logout.
     /// </summary>
-    static void SetTimerThings()
+    static void SetLogoutTimer()
 	{
 	    if (Helper.Config.logouttimer.HasValue)
 	    {
@@ -52,7 +52,7 @@ public static class LoginState
 			if (Helper.Config.logouttimer.Value == 0)
 				Logout(false);
 			else if (Helper.Config.refreshtimer)
-				SetTimerThings();
+				SetLogoutTimer();
 		}
 	}
 
@@ -64,7 +64,7 @@ public static class LoginState
             LastDataUpdate = DateTime.Now.AddHours(6);
         }
 
-        SetTimerThings();
+        SetLogoutTimer();
 
         EnsureHideTimer();
     }
@@ -80,7 +80,7 @@ public static class LoginState
             LastArgsUpdate = DateTime.Now.Add(loginTTL);
         }
 
-		SetTimerThings();
+		SetLogoutTimer();
 
 		EnsureHideTimer();
 

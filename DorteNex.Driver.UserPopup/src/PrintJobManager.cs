@@ -219,27 +219,27 @@ internal static class PrintJobManager
             Match match = Regex.Match(kvp.Key, "^Page(Res)?([0-9]+)");
             if (match.Success)
             {
-                int num = int.Parse(match.Groups[2].Value);
-                FilenameRes? obj;
-                if (pageDict.ContainsKey(num))
+                int page = int.Parse(match.Groups[2].Value);
+                FilenameRes? pageFile;
+                if (pageDict.ContainsKey(page))
                 {
-                    obj = pageDict[num];
+                    pageFile = pageDict[page];
                 }
                 else
                 {
-                    pageDict.Add(num, obj = new FilenameRes());
+                    pageDict.Add(page, pageFile = new FilenameRes());
                 }
                 if (match.Groups[1].Value == "")
                 {
                     string tempFilename = Helper.GetTempFileName();
                     File.WriteAllBytes(tempFilename, (byte[])kvp.Value);
-                    obj.Filename = tempFilename;
+                    pageFile.Filename = tempFilename;
                 }
                 else
                 {
                     // The value arrives boxed as uint, so it must be unboxed as uint before the
                     // cast to int.
-                    obj.Resolution = (int)(uint)kvp.Value;
+                    pageFile.Resolution = (int)(uint)kvp.Value;
                 }
             }
         }

@@ -41,8 +41,7 @@ static class TalvetorApi
 			wc.Headers["APIKEY"] = ApiKey;
 
             var responseJson = wc.UploadString($"{GetApiPath()}/v1/personidentifications/session", string.Empty);
-			var ret = JsonConvert.DeserializeObject<TalvetorApiV1QrSession>(responseJson);
-			return ret;
+			return JsonConvert.DeserializeObject<TalvetorApiV1QrSession>(responseJson);
 		}
 	}
 
