@@ -480,7 +480,7 @@ namespace DorteNex.Driver.UserPopup
             return default(T);
         }
 
-        public static IDictionary<string, object> OpenConfig2()
+        public static IDictionary<string, object> OpenConfigDictionary()
         {
             return OpenConfig<IDictionary<string, object>>(ConfigPath);
         }
@@ -490,7 +490,7 @@ namespace DorteNex.Driver.UserPopup
             File.WriteAllText(path, JsonConvert.SerializeObject(data), Encoding.UTF8);
         }
 
-        public static void SaveConfig2(IDictionary<string, object> data)
+        public static void SaveConfigDictionary(IDictionary<string, object> data)
         {
             File.WriteAllText(ConfigPath, JsonConvert.SerializeObject(data, Formatting.Indented), Encoding.UTF8);
         }
@@ -815,7 +815,7 @@ namespace DorteNex.Driver.UserPopup
                 secAttrs.bInheritHandle = false;
                 // The descriptor buffer stays pinned until the mapping is created, as the
                 // attributes point into it.
-                return CreateFileMapping2(INVALID_HANDLE_VALUE, ref secAttrs, 4u, 0, size, GetSharedMemoryName());
+                return CreateFileMappingW(INVALID_HANDLE_VALUE, ref secAttrs, 4u, 0, size, GetSharedMemoryName());
             }
         }
         #endregion
