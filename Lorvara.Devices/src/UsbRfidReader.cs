@@ -682,14 +682,14 @@ namespace Lorvara.Devices
         /// two waits in each half plus two mirror pauses.
         /// </summary>
         private void LedLoopMarquee(Func<bool> wait,
-                                    Func<bool> wait2,
+                                    Func<bool> waitMirror,
                                     Func<bool> start,
                                     Func<Func<bool>, bool> begin,
                                     Func<Func<bool>, bool> end)
         {
             if (start() && wait())
             {
-                do { } while (begin(wait) && wait2() && end(wait) && wait2());
+                do { } while (begin(wait) && waitMirror() && end(wait) && waitMirror());
             }
         }
 
