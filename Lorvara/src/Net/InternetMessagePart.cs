@@ -1113,10 +1113,10 @@ namespace Lorvara.Net
 			else
 			{
 				// go on deeper; recursively
-				for (int index2 = 0; index2 < part.Parts.Length; index2++)
+				for (int index = 0; index < part.Parts.Length; index++)
 				{
 					// recursively
-					this.FlattenMessageBody(part.Parts[index2], parts);
+					this.FlattenMessageBody(part.Parts[index], parts);
 				}
 			}
 		}
@@ -1138,10 +1138,10 @@ namespace Lorvara.Net
 			else
 			{
 				// go on deeper; recursively
-				for (int index2 = 0; index2 < part.Parts.Length; index2++)
+				for (int index = 0; index < part.Parts.Length; index++)
 				{
 					// recursively
-					this.FlattenContentImages(part.Parts[index2], parts);
+					this.FlattenContentImages(part.Parts[index], parts);
 				}
 			}
 		}
@@ -1193,10 +1193,10 @@ namespace Lorvara.Net
 			}
 
 			// loop
-			for (int index2 = 0; index2 < part.Parts.Length; index2++)
+			for (int index = 0; index < part.Parts.Length; index++)
 			{
 				// recursively
-				this.FlattenAttachments(part.Parts[index2], includeInline, parts);
+				this.FlattenAttachments(part.Parts[index], includeInline, parts);
 			}
 		}
 

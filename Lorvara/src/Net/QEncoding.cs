@@ -59,14 +59,14 @@ namespace Lorvara.Net
 			Match match = Regex.Match(encodedString, @"=\?(?<c>.*?)\?(?<e>[qb])\?(?<v>.*?)\?=", System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.CultureInvariant);
 			if (match.Success)
 			{
-				Int32 idx2 = 0;
+				Int32 position = 0;
 				StringBuilder sb = new StringBuilder();
 				Encoding enc;
 				do
 				{
 					// White space between two encoded words belongs to neither and is dropped.
-					var between = encodedString.Substring(idx2, match.Index - idx2);
-					if (idx2 == 0 || between.Trim().Length > 0)
+					var between = encodedString.Substring(position, match.Index - position);
+					if (position == 0 || between.Trim().Length > 0)
 						sb.Append(between);
 					try
 					{
@@ -89,12 +89,12 @@ namespace Lorvara.Net
 						sb.Append(enc.GetString(QuotedPrintables.Decode(match.Groups["v"].Value.Replace("_", "=20"))));
                     }
 
-					idx2 = match.Index + match.Length;
+					position = match.Index + match.Length;
 
 					match = match.NextMatch();
 				} while (match.Success);
 				// Appends whatever follows the last encoded word.
-				sb.Append(encodedString.Remove(0, idx2));
+				sb.Append(encodedString.Remove(0, position));
 				return sb.ToString();
 			}
 			return encodedString;
