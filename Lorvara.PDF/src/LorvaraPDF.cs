@@ -2611,7 +2611,7 @@ namespace Lorvara.PDF {
         private static extern int DPLSetPDFAMode64(int InstanceID, int NewMode);
 
         /// <summary>
-        /// DPLSetPDFAMode function to set PDF A/EPDF compliance onn selected set of pages.
+        /// DPLSetPDFAMode function to set PDF A/EPDF compliance on selected set of pages.
         /// 			General considerations<para />
         /// 			Pages that are created are already assumed to be PDFA compliance,<para />
         /// 			  the only instruction about you need to worry about is<para />
@@ -2635,7 +2635,7 @@ namespace Lorvara.PDF {
         }
 
         /// <summary>
-        /// DPLSetPDFAMode function to set PDF A/EPDF compliance onn selected set of pages.
+        /// DPLSetPDFAMode function to set PDF A/EPDF compliance on selected set of pages.
         /// 			General considerations<para />
         /// 			Pages that are created are already assumed to be PDFA compliance,<para />
         /// 			  the only instruction about you need to worry about is<para />
@@ -2671,7 +2671,7 @@ namespace Lorvara.PDF {
         /// <summary>
         /// DPLSetSignProcessCert This can be called continuously if the signature
         /// will be a multiple signature from the certificates store.
-        /// If the signature is time-stamped then there must be a connection to the internet and the ou rlof a
+        /// If the signature is time-stamped then there must be a connection to the internet and the url of a
         /// TSA is assigned to the certificate.
         /// </summary>
         /// <param name="SignProcessID">SignProcessID of a valid sign process.</param>
@@ -2686,7 +2686,7 @@ namespace Lorvara.PDF {
         /// <summary>
         /// DPLSetSignProcessCert This can be called continuously if the signature
         /// will be a multiple signature from the certificates store.
-        /// If the signature is time-stamped then there must be a connection to the internet and the ou rlof a
+        /// If the signature is time-stamped then there must be a connection to the internet and the url of a
         /// TSA is assigned to the certificate.
         /// </summary>
         /// <param name="SignProcessID">SignProcessID of a valid sign process.</param>
